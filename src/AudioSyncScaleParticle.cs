@@ -1,0 +1,72 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Each beat briefly swaps the slow resting emission for a short-lived burst at beatScale;
+/// otherwise particles drift back toward restScale.
+/// </summary>
+public class AudioSyncScaleParticle : AudioSyncer
+{
+	
+	public float beatScale;
+	public float restScale;
+
+	public float particleBurstSize = 800;
+	public float particleSetLifetimeUpbeat = 0.1f;
+	public float particleSetLifetimeDownbeat = 3f;
+	public int particleEmitSize = 800;
+	public ParticleSystem particles;
+	ParticleSystem.EmitParams particlesMain;
+	ParticleSystem.EmissionModule particlesEmission;
+	ParticleSystem.Burst origBurst;
+
+    public void Start()
+    {
+		particles = GetComponent<ParticleSystem>();
+		origBurst = new ParticleSystem.Burst(0f, 0f, 0, 0f);
+	}
+
+    private IEnumerator MoveToSize(float _target)
+    {
+		
+		float _curr = particlesMain.startSize;
+		float _initial = _curr;
+        float _timer = 0;
+
+		// Mathf.Lerp clamps its fraction, so once _timer reaches timeToBeat the size equals
+		// _target exactly and the loop ends.
+		while (_curr != _target)
+		{
+			_curr = Mathf.Lerp(_initial, _target, _timer / timeToBeat);
+			_timer += Time.deltaTime;
+			particlesMain.startSize = _curr;
+			particlesMain.startLifetime = 0.1f;
+			ParticleSystem.EmissionModule _burst = particles.emission;
+			_burst.enabled = true;
+			_burst.SetBurst(0, new ParticleSystem.Burst(0f, particleBurstSize));
+			yield return null;
+		}
+		m_isBeat = false;
+	}
+
+    public override void OnUpdate()
+    {
+		base.OnUpdate();
+
+		// Resting emission pauses until MoveToSize clears m_isBeat.
+		if (m_isBeat) return;
+		particlesMain.startSize = Mathf.Lerp (particlesMain.startSize, restScale, restSmoothTime * Time.deltaTime);
+		particlesMain.startLifetime = particleSetLifetimeDownbeat;
+		particles.Emit (particlesMain, particleEmitSize);
+		particles.emission.SetBurst(0, origBurst);
+	}
+
+    public override void OnBeat()
+    {
+		base.OnBeat();
+		// Only the string overload stops coroutines started by name, so both calls use the name.
+		StopCoroutine("MoveToSize");
+		StartCoroutine("MoveToSize", beatScale);
+	}
+}

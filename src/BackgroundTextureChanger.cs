@@ -1,0 +1,59 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class BackgroundTextureChanger : MonoBehaviour
+{
+    public SpriteRenderer thisImage;
+    public Sprite thisTexture;
+    public List<Sprite> textures;
+    public float bufferTime;
+    public int currentTexture=0;
+    private bool isActive=false;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        thisImage = GetComponent<SpriteRenderer>();
+        thisTexture = thisImage.sprite;
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+       
+            // The isActive flag keeps one timer waiting, so the sprite advances once per
+            // bufferTime.
+            if (!isActive)
+            {
+                StartCoroutine(ChangeTexture());
+
+            }
+        Sprite temp = thisImage.sprite;
+        
+        // Reassigned every frame, so any other change to the renderer's sprite lasts one frame.
+        thisImage.sprite = thisTexture;
+
+    }
+
+    private IEnumerator ChangeTexture()
+    {
+        isActive = true;
+        yield return new WaitForSeconds(bufferTime);
+        // Starting from 0, the first swap shows textures[1]. With three sprites the order is 1, 2,
+        // 0. An empty list makes textures[0] throw.
+        if (currentTexture < textures.Count - 1)
+        {
+            currentTexture++;
+        }
+        else
+        {
+            currentTexture = 0;
+        }
+
+        thisTexture = textures[currentTexture];
+        isActive = false;
+
+    }
+}

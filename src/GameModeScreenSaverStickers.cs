@@ -1,0 +1,128 @@
+using Cinemachine;
+using KindWords;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Drifts random collected stickers along world -Z from a pool of poolSize sprites parented to
+/// twinkleCam.
+/// </summary>
+public class GameModeScreenSaverStickers : GameModeScreenSaverBase
+{
+    public CinemachineVirtualCamera twinkleCam;
+    public SpriteRenderer stickerPrefab;
+    public float spawnRate = 5;
+    public float speed = 10;
+    public Transform spawnPoint;
+    float spawnClock;
+    public Queue<SpriteRenderer> stickerPool = new Queue<SpriteRenderer>();
+    public Queue<SpriteRenderer> activeStickers = new Queue<SpriteRenderer>();
+    public int poolSize = 50;
+    public float fadeInSpeed = 1;
+    public float spawnJitter = 10;
+    public GameObject spaceGlitter;
+
+    public override void DoStart(DoStartCompleteDelegate onComplete)
+    {
+        gm.cam.unityCam.orthographic = false;
+        for (int p = 0; p < poolSize; p++)
+        {
+            SpriteRenderer sr = Instantiate(stickerPrefab);
+            sr.transform.parent = twinkleCam.transform;
+            sr.name = "Flying Sticker " + p.ToString();
+            sr.gameObject.SetActive(false);
+            stickerPool.Enqueue(sr);
+        }
+        base.DoStart(onComplete);
+    }
+
+    public override void GainFocus()
+    {
+        spaceGlitter.gameObject.SetActive(true);
+        gm.cam.unityCam.orthographic = false;
+        gm.cam.SwitchCam(twinkleCam);
+        base.GainFocus();
+    }
+
+    public override void DoUpdate()
+    {
+        spawnClock += Time.deltaTime;
+        // spawnRate is a period: with the default one sticker appears every 5 s, offset up to ±10
+        // units up and right.
+        if (spawnClock >= spawnRate)
+        {
+            // Spawn another
+            SpriteRenderer sr = stickerPool.Dequeue();
+
+            sr.gameObject.transform.position = spawnPoint.position + Vector3.up * Random.Range(-spawnJitter, spawnJitter) + Vector3.right * Random.Range(-spawnJitter, spawnJitter);
+            sr.gameObject.SetActive(true);
+
+            Color c = sr.color;
+            c.a = 0;
+            sr.color = c;
+            sr.sprite = gm.stickerIndex.Get(gm.torvilix.userStatus.stickers[Random.Range(0, gm.torvilix.userStatus.stickers.Count)]).sprite;
+            activeStickers.Enqueue(sr);
+            spawnClock = 0;
+
+            // Pool plus active totals poolSize and active is at most poolSize - 1 after this
+            // check, so the next Dequeue finds a sprite. At defaults a sticker lives 49 × 5 = 245
+            // s.
+            if (activeStickers.Count == poolSize)
+            {
+                SpriteRenderer sr2 = activeStickers.Dequeue();
+                sr2.gameObject.SetActive(false);
+                stickerPool.Enqueue(sr2);
+            }
+
+        }
+
+
+        foreach (SpriteRenderer sr in activeStickers)
+        {
+            if (sr.color.a < 1)
+            {
+                Color c = sr.color;
+                // Alpha rises by fadeInSpeed per second; at 1 a sticker is fully opaque after
+                // about 1 s.
+                c.a += Mathf.Min(Time.deltaTime * fadeInSpeed, 1);
+                sr.color = c;
+            }
+            sr.transform.position += (Time.deltaTime * speed * Vector3.back);
+        }
+
+        base.DoUpdate();
+    }
+
+    public override void LoseFocus(ExitCompleteDelegate onComplete)
+    {
+        // Restores the orthographic room camera; GainFocus switches it back to perspective each
+        // time.
+        gm.cam.unityCam.orthographic = true;
+        spaceGlitter.gameObject.SetActive(false);
+        gm.cam.SwitchCam(gm.cam.room);
+
+        base.LoseFocus(onComplete);
+    }
+
+    protected override void ShowAirplane(SoldeLia.Airplane a)
+    {
+        animator.SetBool("Showing", true);
+        base.ShowAirplane(a);
+    }
+    protected override void HideCurrent()
+    {
+        animator.SetBool("Showing", false);
+        gm.roomDisplay.currentRoom.kid.AnimStopReading();
+        base.HideCurrent();
+    }
+    public override void DoExit(ExitCompleteDelegate onExitComplete)
+    {
+        gm.cam.unityCam.orthographic = true;
+        spaceGlitter.gameObject.SetActive(false);
+        animator.SetBool("Showing", false);
+        gm.cam.SwitchCam(gm.cam.room);
+        base.DoExit(onExitComplete);
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace KindWords
+{
+    /// <summary>
+    /// Indexes every Room prefab under Resources/Rooms by its id, together with the RoomObjects
+    /// nested in it.
+    /// </summary>
+    [Serializable]
+    public class RoomIndex : ModuleBase
+    {
+        [Serializable]
+        public class RoomMeta
+        {
+            public string id;
+            public Room prefab;
+            public Room instance;
+            public RoomObject[] roomObjectPrefabs;
+            public bool unlocked;
+            public bool instantiated;
+        }
+
+        public override void Awake()
+        {
+            Room[] rooms = Resources.LoadAll<Room>("Rooms");
+            foreach (Room r in rooms)
+            {
+                RoomMeta m = new RoomMeta();
+                m.id = r.id;
+                m.prefab = r;
+                m.roomObjectPrefabs = r.GetComponentsInChildren<RoomObject>();
+                // Dictionary.Add throws on a duplicate id, so two room prefabs with the same id
+                // stop Awake.
+                this.roomMetas.Add(m.id, m);
+            }
+            base.Awake();
+        }
+
+        public Dictionary<string, RoomMeta> roomMetas = new Dictionary<string, RoomMeta>();
+    }
+}
