@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using KindWords;
-using KindWords.Saves;
+using static KindWords.Saves;
 
 /// <summary>
 /// Lists save files found by gm.saves, loads one by reloading the scene, or wipes every save after

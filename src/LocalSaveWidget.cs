@@ -1,4 +1,4 @@
-using KindWords.Saves;
+using static KindWords.Saves;
 using System.Diagnostics;
 using TMPro;
 using UnityEngine;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using KindWords;
 using static GameSettings;
 using static SettingsModuleAudio;
-using static SettingsModuleOptimization;
 
 /// <summary>
 /// Empty class with no members.

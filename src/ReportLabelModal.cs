@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using static BigWindow;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
-using Doozy.Engine.UI;
 using System;
 using System.Globalization;
 

@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using KindWords;
-using static KindWords.SoldeLia;
+using SoldeLia;
 
 namespace KindWords
 {

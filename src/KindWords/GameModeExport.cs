@@ -4,7 +4,6 @@ using UnityEngine;
 using System.IO;
 using System.Net;
 using TMPro;
-using KindLogos;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using KindWords;
-using static KindWords.SoldeLia;
+using SoldeLia;
 
 namespace KindWords
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using KindWords;
 using TMPro;
-using static KindWords.SoldeLia;
+using SoldeLia;
 
 namespace KindWords
 {

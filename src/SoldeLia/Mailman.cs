@@ -6,8 +6,6 @@ using UnityEngine.Networking;
 
 namespace SoldeLia
 {
-	public delegate void RequestCompleteCallback(RequestResult result);
-
 	/// <summary>
 	/// Client for the letter server: every call posts a form to the current server, and failures go
 	/// through one retry, then a server search, then a single attempt on the new server.

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 namespace SoldeLia
 {
 	/// <summary>
+	/// Called once a request has finished, with its result.
+	/// </summary>
+	public delegate void RequestCompleteCallback(RequestResult result);
+
+	/// <summary>
 	/// Shape of every server reply; status "error" with errorMessage marks a failure.
 	/// </summary>
 	public class RequestResult
