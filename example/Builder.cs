@@ -1,6 +1,5 @@
 // Stands in for the engine's scene files: creates objects and fills a script's serialized fields as a saved scene holds them.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -26,7 +25,7 @@ public static class Builder
     static readonly string[] groups = {
         "HardwareInspector.canvasGroup: errorSpecsMessage playButton quitButton",
         "GameModeTitle.buttonsGroup: startButton creditsButton optionsButton quitButton noticeButton helpButton",
-        "GameModeRoom.moreGroup: notificationsButton helpButton musicButton exportButton optionsButton screensaverButton",
+        "GameModeRoom.moreGroup: notificationsButton exportButton optionsButton screensaverButton",
         "GameModeCredits.canvas: backButton twitterButton discordButton",
         "GameModeOptions.canvas: sfxSlider musicSlider loginButton resetButton resetConfirmButton backButton fullscreenToggle mountPoint",
         "GameModeScreenSaverSelector.canvas: backButton roomButton stickersButton twinklesButton",
@@ -40,6 +39,7 @@ public static class Builder
         "GameModeRoomDecorate.detailsPanel: detailsObjectName detailsBlurb detailsToggle",
         "GameModeNewSticker.detailsPanel: detailsObjectName detailsBlurb stickerImage",
         "GameModeHelp.gameSupport: feedbackInput sendButton",
+        "GameModeSelectStickerForLetter.background: noneButton nextSheetButton previousSheetButton pile",
         "GameModeHelp.feedbackThanks: thanksDismiss",
         "GameModeScreenSaverBase.controlsCanvasGroup: backButton reportButton interruptForNotificationsToggle showAirplanesToggle " +
             "secondsToViewAirplaneSlider secondsToViewAirplaneSliderValue secondsToBetweenAirplanesSlider " +
@@ -51,6 +51,8 @@ public static class Builder
         "LetterDisplay.page: body signature sticker",
         "LetterDisplay.envelope: envelopeTo envelopeFrom",
         "LetterRequestCard.canvasGroup: body requestor",
+        "SettingWidgetBool.toggle: description",
+        "SettingWidgetString.input: description",
     };
     static readonly Dictionary<string, string> groupOf = groups.SelectMany(g =>
     {
@@ -124,7 +126,7 @@ public static class Builder
         var seen = new List<FieldInfo>();
         for (; t != null && t.Assembly == game; t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly) seen.Add(f);
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly) seen.Add(f);
         return seen;
     }
 
@@ -134,10 +136,8 @@ public static class Builder
     {
         var type = owner.GetType();
         ownerName ??= type.Name;
-        var made = new Dictionary<string, Transform>();
         Transform Place(FieldInfo f)
         {
-            if (made.TryGetValue(f.Name, out var done)) return done;
             if (f.Name.EndsWith("Prefab") && prefabs != null) return prefabs;
             var parent = under;
             if (groupOf.TryGetValue(f.DeclaringType.Name + "." + f.Name, out var g))
@@ -161,12 +161,10 @@ public static class Builder
                 if (v as Object != null || !Creatable(ft)) return;
                 var o = Make(ft, ownerName + "." + f.Name, Place(f));
                 f.SetValue(owner, o);
-                var go = o as GameObject ?? ((Component)o).gameObject;
-                made[f.Name] = go.transform;
                 if (o is CanvasGroup cg && hidden.Contains(key)) cg.alpha = 0f;
-                if (inactive.Contains(key) || inactive.Contains(type.Name + "." + f.Name)) go.SetActive(false);
+                if (inactive.Contains(key)) (o as GameObject ?? ((Component)o).gameObject).SetActive(false);
             }
-            else if (top && ft.IsClass && ft.IsSerializable && ft.Assembly == game)
+            else if (top && ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly == game)
             {
                 if (v == null && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(owner, v = Activator.CreateInstance(ft));
                 if (v != null) Fill(v, under, v is ModuleBase ? ft.Name : ownerName + "." + f.Name, false);
@@ -176,13 +174,13 @@ public static class Builder
     }
 
     // A mode: its object under the manager, the top canvas group first, every widget under that group.
-    public static T Mode<T>(Transform parent, GameManager gm) where T : GameModeBase => (T)Mode(typeof(T), parent, gm);
     public static GameModeBase Mode(Type t, Transform parent, GameManager gm)
     {
         var mode = (GameModeBase)Obj(t.Name, parent).AddComponent(t);
         mode.gm = gm;
-        mode.topCanvasGroup = Add<CanvasGroup>(t.Name + ".topCanvasGroup", mode.transform);
-        Fill(mode, mode.topCanvasGroup.transform);
+        // The sticker picker never fades a top group in (its GainFocus skips the base): its widgets sit in its background group.
+        if (t != typeof(GameModeSelectStickerForLetter)) mode.topCanvasGroup = Add<CanvasGroup>(t.Name + ".topCanvasGroup", mode.transform);
+        Fill(mode, mode.topCanvasGroup != null ? mode.topCanvasGroup.transform : mode.transform);
         return mode;
     }
 }

@@ -19,9 +19,22 @@ public class Player
     public bool realTime;
     readonly Stopwatch clock = Stopwatch.StartNew();
     long frames;
-    string lastMode = "", lastScene = "";
+    string lastMode = "";
+    Scene lastScene;
 
-    public Player(bool realTime = false) { this.realTime = realTime; }
+    public Player(bool realTime = false) { this.realTime = realTime; EngineHost.quitRequested = false; EngineHost.focused = null; }
+
+    // A session as the start begins it: the play folder (working folder, serverlist.json pointing at 127.0.0.1:port,
+    // persistentDataPath under it), the scenes registered, scene 0 (or `scene`) loaded and started.
+    public static Player Start(string playFolder, int port, string scene = null, bool realTime = false)
+    {
+        Program.PreparePlayFolder(playFolder, port);
+        Scenes.Register();
+        if (scene != null) SceneManager.LoadScene(scene); else SceneManager.LoadScene(0);
+        var p = new Player(realTime);
+        p.RunFrames(2);
+        return p;
+    }
 
     public static GameManager Game => GameManager.instance != null ? GameManager.instance : null;
     public static GameModeBase Mode => Game?.modes?.current;
@@ -30,8 +43,13 @@ public class Player
     {
         EngineHost.Frame(FrameTime);
         frames++;
-        string scene = SceneManager.GetActiveScene().name ?? "";
-        if (scene != lastScene) EngineHost.log("[scene] " + (lastScene = scene));
+        var scene = SceneManager.GetActiveScene();
+        if (!scene.Equals(lastScene))
+        {
+            // A scene just built starts (Start, first Update) before anyone sees it.
+            EngineHost.log("[scene] " + (lastScene = scene).name);
+            EngineHost.Frame(FrameTime);
+        }
         string mode = Mode != null ? ModeLine() : "";
         if (mode != lastMode && (lastMode = mode) != "") EngineHost.log("[mode] " + mode);
         if (realTime)
@@ -60,7 +78,7 @@ public class Player
     public bool WaitForMode<T>(float seconds) => WaitFor(() => Mode is T, seconds);
     // Waits until a visible text or widget shows `part` in its content or name.
     public bool WaitToSee(string part, float seconds) =>
-        WaitFor(() => Visible().Any(v => v.text?.Contains(part) == true || v.label.Contains(part)), seconds);
+        WaitFor(() => Visible().Any(v => v.text?.Contains(part) == true || v.caption?.Contains(part) == true || v.label.Contains(part)), seconds);
 
     static string ModeLine()
     {
@@ -69,7 +87,8 @@ public class Player
     }
 
     // ---- what the player sees ----
-    public class Seen { public GameObject go; public string label, kind, text; public Component widget; }
+    // kind: text, button, toggle, slider, input; text: a text's or input's content; caption: the text inside a widget.
+    public class Seen { public GameObject go; public string label, kind, text, caption; public Component widget; }
 
     static bool Shown(GameObject g)
     {
@@ -98,12 +117,6 @@ public class Player
         return string.Join("/", parts);
     }
 
-    static string Caption(Component w)
-    {
-        var t = w.GetComponentsInChildren<TMP_Text>().FirstOrDefault(x => x.enabled && x.gameObject.activeInHierarchy);
-        return t != null ? t.text : w.GetComponentsInChildren<Text>().FirstOrDefault()?.text;
-    }
-
     public static List<Seen> Visible()
     {
         var list = new List<Seen>();
@@ -117,8 +130,8 @@ public class Player
                 {
                     case Button btn:
                         if (g.GetComponent<Image>() is Image img && !img.enabled) continue;
-                        s.kind = "button"; s.text = Caption(btn); break;
-                    case Toggle tog: s.kind = "toggle"; s.text = Caption(tog); break;
+                        s.kind = "button"; break;
+                    case Toggle tog: s.kind = "toggle"; break;
                     case Slider sl: s.kind = "slider"; break;
                     case InputFieldBase f:
                         s.kind = "input"; s.text = f.text;
@@ -128,8 +141,11 @@ public class Player
                     case Text t: s.kind = "text"; s.text = t.text; break;
                     default: continue;
                 }
-                if (s.kind is "button" or "toggle")
-                    foreach (var t in c.GetComponentsInChildren<Component>().Where(x => x is TMP_Text || x is Text)) { used.Add(t); break; }
+                if (s.kind is "button" or "toggle" or "input")
+                {
+                    var cap = c.GetComponentsInChildren<Component>().FirstOrDefault(x => (x is TMP_Text || x is Text) && !used.Contains(x));
+                    if (cap != null) { used.Add(cap); s.caption = (cap as TMP_Text)?.text ?? ((Text)cap).text; }
+                }
                 list.Add(s);
             }
         list.RemoveAll(s => s.kind == "text" && (used.Contains(s.widget) || string.IsNullOrEmpty(s.text)));
@@ -144,7 +160,7 @@ public class Player
         sb.AppendLine();
         foreach (var s in Visible())
         {
-            sb.Append(s.kind + " " + s.label);
+            sb.Append(s.kind + " " + s.label + (string.IsNullOrEmpty(s.caption) ? "" : " \"" + s.caption + "\""));
             switch (s.widget)
             {
                 case Toggle t: sb.Append(t.isOn ? " [on]" : " [off]"); break;
@@ -153,16 +169,22 @@ public class Player
                 case Selectable b when !b.IsInteractable(): sb.Append(" (not interactable)"); break;
             }
             if (s.kind == "text") sb.Append(": " + s.text);
-            else if (!(s.widget is InputFieldBase) && !string.IsNullOrEmpty(s.text)) sb.Append(" \"" + s.text + "\"");
             sb.AppendLine();
         }
         foreach (var l in EngineHost.guiLabels) sb.AppendLine("gui " + l);
-        var clickable = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.GetComponents<MonoBehaviour>()
-            .Any(m => m.GetType().GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null))
-            .Select(g => g.name).ToList();
-        if (Game?.airplanes?.airplaneParticles != null && Game.airplanes.airplaneParticles.emission.enabled) clickable.Add(Game.airplanes.airplaneParticles.name);
-        if (clickable.Count > 0) sb.AppendLine("objects " + string.Join(", ", clickable.Distinct()));
+        var clickable = Clickables().Select(g => g.name).ToList();
+        if (clickable.Count > 0) sb.AppendLine("objects " + string.Join(", ", clickable));
         return sb.ToString().TrimEnd();
+    }
+
+    // Scene objects a click reaches: those that take OnMouseDown, and the airplane flock while it flies.
+    public static List<GameObject> Clickables()
+    {
+        var list = EngineHost.AllObjects().Where(g => Shown(g) && g.GetComponents<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnMouseDown",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)).ToList();
+        var flock = Game?.airplanes?.airplaneParticles;
+        if (flock != null && flock.gameObject.activeInHierarchy && flock.emission.enabled) list.Add(flock.gameObject);
+        return list;
     }
 
     // ---- hands ----
@@ -172,9 +194,9 @@ public class Player
         foreach (Func<Seen, bool> rule in new Func<Seen, bool>[] {
             s => s.label.Equals(name, StringComparison.OrdinalIgnoreCase),
             s => s.label.Split('/', '.').Last().Equals(name, StringComparison.OrdinalIgnoreCase),
+            s => s.caption != null && s.caption.Equals(name, StringComparison.OrdinalIgnoreCase),
             s => s.label.Contains(name, StringComparison.OrdinalIgnoreCase),
-            s => s.text != null && s.text.Equals(name, StringComparison.OrdinalIgnoreCase),
-            s => s.text != null && s.text.Contains(name, StringComparison.OrdinalIgnoreCase) })
+            s => s.caption != null && s.caption.Contains(name, StringComparison.OrdinalIgnoreCase) })
         {
             var m = all.Where(rule).ToList();
             if (m.Count > 0) return m;
@@ -186,6 +208,7 @@ public class Player
     {
         var es = EventSystem.current;
         es?.Hover(over);
+        EngineHost.mousePosition = new Vector3(EngineHost.mousePosition.x == 960f ? 961f : 960f, 540f, 0f);
         EngineHost.MouseDown(0);
         Frame();
         EngineHost.MouseUp(0);
@@ -212,7 +235,7 @@ public class Player
             });
             return "clicked " + s.label;
         }
-        var objs = EngineHost.AllObjects().Where(Shown).ToList();
+        var objs = Clickables();
         var hit = objs.Where(g => g.name == name).ToList();
         if (hit.Count == 0) hit = objs.Where(g => g.name.Contains(name, StringComparison.OrdinalIgnoreCase)).ToList();
         if (hit.Count == 0) return "nothing called " + name + " is visible";
@@ -238,6 +261,7 @@ public class Player
     public string Key(string name)
     {
         if (!Enum.TryParse(name, true, out KeyCode key)) return "no key " + name;
+        if (key == KeyCode.Backspace && EngineHost.focused is InputFieldBase f && f.text.Length > 0) f.text = f.text.Substring(0, f.text.Length - 1);
         EngineHost.KeyDown(key);
         Frame();
         EngineHost.KeyUp(key);

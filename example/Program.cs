@@ -5,7 +5,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public static class Program
 {
@@ -26,16 +25,13 @@ public static class Program
         }
         string play = Path.GetFullPath("play");
         var server = StartServerUnlessRunning(port, Path.Combine(play, "letterserver.json"));
-        PreparePlayFolder(Path.Combine(play, player), port);
-        Console.WriteLine("Playing as " + player + " in " + Directory.GetCurrentDirectory() + (server != null ? ", letter server started on port " : ", letter server already on port ") + port);
+        Console.WriteLine("Playing as " + player + " in " + Path.Combine(play, player) + (server != null ? ", letter server started on port " : ", letter server already on port ") + port);
 
         var lines = new BlockingCollection<string>();
         bool echo = Console.IsInputRedirected;
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.Add(null); }) { IsBackground = true }.Start();
 
-        Scenes.Register();
-        if (scene != null) SceneManager.LoadScene(scene); else SceneManager.LoadScene(0);
-        var hands = new Player(realTime: true);
+        var hands = Player.Start(Path.Combine(play, player), port, scene, realTime: true);
         while (!EngineHost.quitRequested)
         {
             if (!lines.TryTake(out var line)) { hands.Frame(); continue; }

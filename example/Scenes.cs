@@ -36,6 +36,8 @@ public static class Scenes
     {
         var root = Root(Start);
         var hw = Obj("HardwareInspector", root.transform).AddComponent<HardwareInspector>();
+        hw.slowCPUPrefixes = new[] { "Intel(R) Atom", "Intel(R) Celeron" };
+        hw.OSBlacklist = new[] { "Windows XP", "Windows Vista", "Windows 7" };
         Fill(hw, hw.transform);
         root.SetActive(true);
     }
@@ -193,6 +195,7 @@ public static class Scenes
         }
 
         M<GameModeInitialize>().connectingMessage.text = "Connecting to the post office...";
+        Text("GameModeNewLetters.message", M<GameModeNewLetters>().overlayCanvasGroup.transform, "New letters have arrived! Click to read them.");
 
         var options = M<GameModeOptions>();
         Button("GameModeOptions.saveFilesButton", options.canvas.transform, options.OnManageSaveFiles);
@@ -275,6 +278,8 @@ public static class Scenes
         Button("GameModeManageSaveFiles.backButton", saves.topCanvasGroup.transform, saves.OnBack);
         saves.saveWidgetPrefab.loadButton.onClick.AddPersistentListener(saves.saveWidgetPrefab.OnLoad);
         saves.saveWidgetPrefab.viewButton.onClick.AddPersistentListener(saves.saveWidgetPrefab.OnView);
+        Text("LocalSaveWidget.inUseText", saves.saveWidgetPrefab.inUseMessage.transform, "In use");
+        Text("LocalSaveWidget.modifiedText", saves.saveWidgetPrefab.modifiedMessage.transform, "In use, modified since loaded");
 
         foreach (var saver in modes.modeRefs.OfType<GameModeScreenSaverBase>())
         {

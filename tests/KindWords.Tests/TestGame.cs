@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+namespace KindWords.Tests
+{
+    /// <summary>
+    /// One test's world: a letter server on a free port, a folder per player, and players driving the
+    /// scenes the start builds with the start's own commands. Log lines are kept in Log.
+    /// </summary>
+    public sealed class TestGame : IDisposable
+    {
+        public readonly LetterServer.Server server;
+        public readonly string root = Path.Combine(Path.GetTempPath(), "kw-test-" + Path.GetRandomFileName());
+        public readonly List<string> Log = new List<string>();
+        readonly string workingFolder = Directory.GetCurrentDirectory();
+
+        public TestGame(IEnumerable<string> adminMessages = null)
+        {
+            Directory.CreateDirectory(root);
+            server = new LetterServer.Server(0, null, null, Program.StartingStickers, adminMessages);
+            server.Start();
+            EngineHost.log = line => { lock (Log) Log.Add(line); };
+        }
+
+        public int Port => server.Port;
+
+        /// <summary>A player started at scene 0 in its own folder (or the given scene).</summary>
+        public Player Play(string name, string scene = null) => Player.Start(Path.Combine(root, name), Port, scene);
+
+        /// <summary>A player past the hardware check and logos, at the title.</summary>
+        public Player ToTitle(string name)
+        {
+            var p = Play(name);
+            p.WaitToSee("playButton", 10);
+            p.Do("click playButton");
+            Assert(p.WaitForMode<GameModeLogos>(20), "logos");
+            p.Do("key Escape");
+            Assert(p.WaitForMode<GameModeTitle>(20), "title");
+            p.WaitToSee("startButton", 5);
+            return p;
+        }
+
+        /// <summary>A player in the room: a new account made through the deer, or the saved one signed in.</summary>
+        public Player ToRoom(string name)
+        {
+            var p = ToTitle(name);
+            p.Do("click startButton");
+            bool wrote = false, named = false;
+            Assert(p.WaitFor(() =>
+            {
+                var seen = Player.Visible();
+                string focus = EngineHost.focused != null ? EngineHost.focused.name : "";
+                if (!wrote && focus.EndsWith("letterInputField"))
+                {
+                    p.Do("type Dear deer, hello.");
+                    p.Do("click submitLetterButton");
+                    wrote = true;
+                }
+                else if (!named && focus.EndsWith("nameInputField"))
+                {
+                    p.Do("type " + name);
+                    p.Do("key Return");
+                    named = true;
+                }
+                else if (seen.Exists(v => v.label.EndsWith("advanceButton")))
+                    p.Do("click advanceButton");
+                else
+                    p.RunSeconds(0.2f);
+                return Player.Mode is GameModeRoom;
+            }, 60), "room");
+            return p;
+        }
+
+        public bool Logged(string part)
+        {
+            lock (Log) return Log.Exists(l => l.Contains(part));
+        }
+
+        static void Assert(bool ok, string what)
+        {
+            if (!ok) throw new Exception("did not reach " + what);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+            EngineHost.log = Console.WriteLine;
+            Directory.SetCurrentDirectory(workingFolder);
+            try { Directory.Delete(root, true); } catch (IOException) { }
+        }
+    }
+}
