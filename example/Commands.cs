@@ -15,10 +15,12 @@ using UnityEngine.UI;
 public class Player
 {
     public const float FrameTime = 1f / 60f;
+    // A frame's length: the engine paces frames to Application.targetFrameRate when the game sets one.
+    static float Step => Application.targetFrameRate > 0 ? 1f / Application.targetFrameRate : FrameTime;
     // True: frames keep to about 60 a second of real time (the program). False: as fast as they run (tests).
     public bool realTime;
     readonly Stopwatch clock = Stopwatch.StartNew();
-    long frames;
+    double played;
     string lastMode = "";
     Scene lastScene;
 
@@ -41,8 +43,9 @@ public class Player
 
     public void Frame()
     {
-        EngineHost.Frame(FrameTime);
-        frames++;
+        float step = Step;
+        EngineHost.Frame(step);
+        played += step;
         var scene = SceneManager.GetActiveScene();
         if (!scene.Equals(lastScene))
         {
@@ -54,14 +57,14 @@ public class Player
         if (mode != lastMode && (lastMode = mode) != "") EngineHost.log("[mode] " + mode);
         if (realTime)
         {
-            long ahead = (long)(frames * FrameTime * 1000) - clock.ElapsedMilliseconds;
+            long ahead = (long)(played * 1000) - clock.ElapsedMilliseconds;
             if (ahead > 0) Thread.Sleep((int)ahead);
-            else if (ahead < -500) frames = (long)(clock.ElapsedMilliseconds / (FrameTime * 1000));
+            else if (ahead < -500) played = clock.ElapsedMilliseconds / 1000.0;
         }
     }
 
     public void RunFrames(int n) { for (int i = 0; i < n && !EngineHost.quitRequested; i++) Frame(); }
-    public void RunSeconds(float seconds) => RunFrames((int)Math.Ceiling(seconds / FrameTime));
+    public void RunSeconds(float seconds) => RunFrames((int)Math.Ceiling(seconds / Step));
 
     // Runs frames until the condition holds or `seconds` of real time pass (server replies come in real time).
     public bool WaitFor(Func<bool> condition, float seconds)
@@ -280,7 +283,26 @@ public class Player
         return m[0].label + " = " + sl.value.ToString(CultureInfo.InvariantCulture);
     }
 
-    // One command line: look, click NAME, type TEXT, key KEY, mouse, slide NAME VALUE, wait SECONDS, quit.
+    // Holds the left button while the mouse moves dx, dy pixels, about 20 a frame (axes Mouse X/Y: pixels a frame x 0.1), then lets go.
+    public string Drag(float dx, float dy)
+    {
+        int n = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(dx), Math.Abs(dy)) / 20f));
+        EngineHost.MouseDown(0);
+        for (int i = 0; i < n; i++)
+        {
+            EngineHost.mousePosition += new Vector3(dx / n, dy / n, 0f);
+            EngineHost.SetAxis("Mouse X", dx / n * 0.1f);
+            EngineHost.SetAxis("Mouse Y", dy / n * 0.1f);
+            Frame();
+        }
+        EngineHost.SetAxis("Mouse X", 0f);
+        EngineHost.SetAxis("Mouse Y", 0f);
+        EngineHost.MouseUp(0);
+        Frame();
+        return "dragged " + dx.ToString(CultureInfo.InvariantCulture) + ", " + dy.ToString(CultureInfo.InvariantCulture);
+    }
+
+    // One command line: look, click NAME, type TEXT, key KEY, mouse, drag DX DY, slide NAME VALUE, wait SECONDS, quit.
     public string Do(string line)
     {
         line = line.Trim();
@@ -294,6 +316,10 @@ public class Player
             case "type": return Type(sp < 0 ? "" : line.Substring(sp + 1));
             case "key": return Key(arg);
             case "mouse": MouseClick(null, null); return "clicked the mouse";
+            case "drag":
+                var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                return d.Length == 2 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                    && float.TryParse(d[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy) ? Drag(dx, dy) : "drag DX DY";
             case "slide":
                 int last = arg.LastIndexOf(' ');
                 return last < 0 ? "slide NAME VALUE" : Slide(arg.Substring(0, last), arg.Substring(last + 1));
@@ -302,7 +328,7 @@ public class Player
                 RunSeconds(s);
                 return "waited " + arg + " s";
             case "quit": Application.Quit(); return "bye";
-            default: return line.StartsWith("#") ? "" : "commands: look, click NAME, type TEXT, key KEY, mouse, slide NAME VALUE, wait SECONDS, quit";
+            default: return line.StartsWith("#") ? "" : "commands: look, click NAME, type TEXT, key KEY, mouse, drag DX DY, slide NAME VALUE, wait SECONDS, quit";
         }
     }
 }

@@ -11,7 +11,7 @@ public class GameModePlaying : GameModeBase
     /// A fresh ModuleManager is built on every DoStart and run through Awake then Start before the
     /// base start completes.
     /// </summary>
-    public ModuleManager modules;
+    public ModuleManager modules = new ModuleManager();
     public override void DoStart(DoStartCompleteDelegate onComplete)
     {
         modules = new ModuleManager();

@@ -126,7 +126,8 @@ public class Stringy : MonoBehaviour
                       {
                         wrapped   = wrapped.Insert(bs, "\n");
                         wrapped   = wrapped.Replace("\n ", "\n");
-                          cols_left = cur - bs;
+                          cols_left = cur - bs - 1;
+                          bs = cur;
                       }
                 }
                 else

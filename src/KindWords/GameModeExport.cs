@@ -100,10 +100,9 @@ namespace KindWords{
 		void OnMailmanDoneLoadingResponseSet(SoldeLia.RequestResult result){
 			if(result.status != "error"){
 				replies.AddRange(result.body.responses);
-				// The replies list spans every request, but responsesFullSetSize is compared with
-				// it, so from the second request on the running total can already meet the size
-				// and end paging early.
-				if(replies.Count >= result.body.responsesFullSetSize){
+				// This request's running total (replyOffset plus this page) is compared with its
+				// own responsesFullSetSize; the replies list spans every request.
+				if(replyOffset + result.body.responses.Count >= result.body.responsesFullSetSize){
 					allRepliesFetched = true;
 				}
 				replyOffset += result.body.responses.Count;

@@ -164,7 +164,8 @@ namespace KindWords
 		}
 
 		void AfterError(){
-			
+			reportButton.gameObject.SetActive(true);
+			backButton.gameObject.SetActive(true);
 		}
 
 		/// <summary>

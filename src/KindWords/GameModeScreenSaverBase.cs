@@ -119,8 +119,10 @@ namespace KindWords
                 // Copies the list so later changes to the result do not affect the shown set.
                 gm.airplanes.airplanesData = new List<SoldeLia.Airplane>(result.body.airplanes);
 
+                // The next airplane comes after the gap, so a fetch that finds nothing new waits
+                // secondsBetweenAirplanes before fetching again.
                 if (shouldShowAirplanes)
-                    ShowNext();
+                    HideCurrent();
                 else
                     state = STATES.HOLDING_AIRPLANES;
 
@@ -175,8 +177,8 @@ namespace KindWords
             if (!foundSomethingToShow)
             {
                 state = STATES.LOADING;
-                // Refetches when everything has been shown; if the server returns only viewed
-                // messages this fetches again at once.
+                // Refetches when everything has been shown; OnMailmanDone waits the gap before the
+                // next look.
                 gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
             }
 

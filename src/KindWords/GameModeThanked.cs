@@ -23,9 +23,9 @@ namespace KindWords{
 			base.DoStart(onComplete);
 			
 			onComplete();
-			// The sticker is new only if the player does not own acksticker and stickerid is valid
+			// The sticker is new only if the player does not own acksticker and acksticker is valid
 			// in the index.
-			showingSticker = HasNewSticker(letter) && gm.stickerIndex.IsValid(letter.stickerid);
+			showingSticker = HasNewSticker(letter) && gm.stickerIndex.IsValid(letter.acksticker);
 			
 			gm.torvilix.MarkResponseAckReceived(letter.responseguid, OnMailmanDone);
 			

@@ -42,8 +42,8 @@ namespace KindWords.Tests
             return p;
         }
 
-        /// <summary>A player in the room: a new account made through the deer, or the saved one signed in.</summary>
-        public Player ToRoom(string name)
+        /// <summary>A player in the room: a new account made through the deer, or the saved one signed in (or stopped at a text).</summary>
+        public Player ToRoom(string name, string stopAtText = null)
         {
             var p = ToTitle(name);
             p.Do("click startButton");
@@ -51,6 +51,7 @@ namespace KindWords.Tests
             Assert(p.WaitFor(() =>
             {
                 var seen = Player.Visible();
+                if (stopAtText != null && seen.Exists(v => v.text?.Contains(stopAtText) == true)) return true;
                 string focus = EngineHost.focused != null ? EngineHost.focused.name : "";
                 if (!wrote && focus.EndsWith("letterInputField"))
                 {
