@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum EaseType { easeInQuad, easeOutQuad, easeInExpo, easeOutExpo }
+    public enum EaseType { easeOutQuad, easeInExpo, easeOutExpo }
 
     enum Kind { Move, Value, PunchScale }
     Kind kind;
@@ -103,7 +103,6 @@ public class iTween : MonoBehaviour
     {
         switch (e)
         {
-            case EaseType.easeInQuad: return t * t;
             case EaseType.easeOutQuad: return t * (2f - t);
             case EaseType.easeInExpo: return t <= 0f ? 0f : Mathf.Pow(2f, 10f * (t - 1f));
             default: return t >= 1f ? 1f : 1f - Mathf.Pow(2f, -10f * t);

@@ -16,34 +16,10 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
-
-    public class Texture2D : Texture
+    public class Texture2D : Object
     {
         internal byte[] file;
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        internal Texture2D(byte[] bytes, string name)
-        {
-            file = bytes; objName = name;
-            if (bytes.Length > 24 && bytes[0] == 0x89 && bytes[1] == 'P')
-            { width = BigEndian(bytes, 16); height = BigEndian(bytes, 20); }
-            else if (bytes.Length > 4 && bytes[0] == 0xFF && bytes[1] == 0xD8)
-            {
-                for (int i = 2; i + 9 < bytes.Length;)
-                {
-                    if (bytes[i] != 0xFF) { i++; continue; }
-                    int marker = bytes[i + 1], len = bytes[i + 2] << 8 | bytes[i + 3];
-                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-                    { height = bytes[i + 5] << 8 | bytes[i + 6]; width = bytes[i + 7] << 8 | bytes[i + 8]; break; }
-                    i += 2 + len;
-                }
-            }
-        }
-        static int BigEndian(byte[] b, int o) => b[o] << 24 | b[o + 1] << 16 | b[o + 2] << 8 | b[o + 3];
+        internal Texture2D(byte[] bytes, string name) { file = bytes; objName = name; }
         public byte[] EncodeToPNG() => file;
         public byte[] EncodeToJPG(int quality = 75) => file;
     }

@@ -16,14 +16,12 @@ namespace UnityEngine
     {
         internal bool done;
         public virtual bool isDone => done;
-        public virtual float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
@@ -45,7 +43,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, root = routine, method = method };
+            var c = new Coroutine { owner = owner, method = method };
             c.stack.Push(routine);
             running.Add(c);
             Step(c);

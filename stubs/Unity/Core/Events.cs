@@ -21,7 +21,6 @@ namespace UnityEngine.Events
         public void RemoveListener(TAction call) => runtime.Remove(call);
         public void RemoveAllListeners() => runtime.Clear();
         public void AddPersistentListener(TAction call) => persistent.Add(call);
-        public int GetPersistentEventCount() => persistent.Count;
         protected IEnumerable<TAction> Calls() { var all = new List<TAction>(persistent); all.AddRange(runtime); return all; }
         internal override UnityEventBase CloneWith(Func<Delegate, Delegate> remap)
         {

@@ -20,7 +20,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objName;
         internal virtual void SetName(string v) => objName = v;
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object o) => o is Object ob ? this == ob : o == null && destroyed;
         public override int GetHashCode() => id;
@@ -38,11 +37,9 @@ namespace UnityEngine
             return c;
         }
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent);
-        public static void Destroy(Object obj, float t = 0f) => Runtime.Destroy(obj, t);
-        public static void DontDestroyOnLoad(Object target) => Runtime.DontDestroyOnLoad(target);
+        public static void Destroy(Object obj) => Runtime.Destroy(obj);
     }
 
     public sealed class GameObject : Object
@@ -52,14 +49,12 @@ namespace UnityEngine
         internal bool selfActive = true;
         internal SceneData sd;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             objName = name;
             Attach(new Transform());
             sd = Runtime.TargetScene();
             sd.roots.Add(this);
-            foreach (var t in components) AddComponent(t);
         }
         internal GameObject(string name, Transform t) { objName = name; Attach(t); }
         internal void Attach(Transform t) { tr = t; t.go = this; comps.Insert(0, t); }
@@ -81,9 +76,6 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (need != null && GetComponent(need) == null) AddComponent(need);
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
                 if (type == typeof(RectTransform) && !(tr is RectTransform)) tr.ReplaceWith(new RectTransform());
@@ -97,21 +89,20 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { foreach (var c in comps) if (c is T t) return t; return default; }
-        public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+        public T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>();
-            if (includeInactive || ActiveChain()) Collect(this, includeInactive, list);
+            if (ActiveChain()) Collect(this, list);
             return list.ToArray();
         }
         bool ActiveChain() => selfActive && !destroyed && (tr.parent is null || tr.parent.go.ActiveChain());
-        static void Collect<T>(GameObject g, bool inactive, List<T> list)
+        static void Collect<T>(GameObject g, List<T> list)
         {
             list.AddRange(g.comps.OfType<T>());
             foreach (var ch in g.tr.children)
-                if (inactive || ch.go.selfActive) Collect(ch.go, inactive, list);
+                if (ch.go.selfActive) Collect(ch.go, list);
         }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Runtime.Send(new[] { this }, methodName, value, options);
@@ -130,14 +121,8 @@ namespace UnityEngine
         internal override string GetName() => go != null ? go.name : objName;
         internal override void SetName(string v) { if (go != null) go.name = v; else objName = v; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => go.SendMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(methodName, parameter, options);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => go.BroadcastMessage(methodName, null, options);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
     }
 
     public class Behaviour : Component
@@ -166,9 +151,7 @@ namespace UnityEngine
             var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             return Coroutines.Start(this, e, methodName);
         }
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.root == routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.method == methodName);
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
     }
 }

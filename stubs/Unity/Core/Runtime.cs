@@ -9,19 +9,16 @@ namespace UnityEngine
 {
     internal sealed class SceneData
     {
-        static int nextHandle;
-        public readonly int handle = ++nextHandle;
-        public string name; public int buildIndex;
+        public string name;
         public readonly List<GameObject> roots = new List<GameObject>();
-        public SceneData(string n, int i) { name = n; buildIndex = i; }
+        public SceneData(string n) { name = n; }
     }
 
     internal static class Runtime
     {
-        internal static readonly List<SceneData> scenes = new List<SceneData> { new SceneData("Untitled", -1) };
-        internal static readonly SceneData ddol = new SceneData("DontDestroyOnLoad", -1);
+        internal static readonly List<SceneData> scenes = new List<SceneData> { new SceneData("Untitled") };
         internal static SceneData active = scenes[0], building;
-        internal static readonly List<(Object obj, float due)> pendingDestroy = new List<(Object, float)>();
+        internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static readonly List<Action> pendingLoads = new List<Action>();
         static float fixedAcc;
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -31,7 +28,7 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> AllObjects()
         {
             var list = new List<GameObject>();
-            foreach (var s in scenes.Append(ddol)) foreach (var r in s.roots) Walk(r, list);
+            foreach (var s in scenes) foreach (var r in s.roots) Walk(r, list);
             return list;
         }
         static void Walk(GameObject g, List<GameObject> list) { list.Add(g); foreach (var c in g.tr.children) Walk(c.go, list); }
@@ -87,11 +84,11 @@ namespace UnityEngine
         }
 
         // ---- destruction ----
-        internal static void Destroy(Object o, float t)
+        internal static void Destroy(Object o)
         {
             if (o is null) return;
             if (o is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
-            pendingDestroy.Add((o, Time.time + t));
+            pendingDestroy.Add(o);
         }
         internal static void DestroyNow(Object o)
         {
@@ -117,26 +114,15 @@ namespace UnityEngine
             }
             else o.destroyed = true;
         }
-        internal static void FlushDestroys(bool all)
+        internal static void FlushDestroys()
         {
             for (int guard = 0; guard < 100; guard++)
             {
-                var due = pendingDestroy.Where(p => all || p.due <= Time.time).ToList();
+                var due = pendingDestroy.ToList();
                 if (due.Count == 0) return;
-                pendingDestroy.RemoveAll(due.Contains);
-                foreach (var p in due) DestroyNow(p.obj);
+                pendingDestroy.Clear();
+                foreach (var p in due) DestroyNow(p);
             }
-        }
-
-        internal static void DontDestroyOnLoad(Object o)
-        {
-            var g = o as GameObject ?? (o as Component)?.go;
-            if (g == null) return;
-            while (g.tr.parent != null) g = g.tr.parent.go;
-            if (g.sd == null || g.sd == ddol) return;
-            g.sd.roots.Remove(g);
-            ddol.roots.Add(g);
-            foreach (var x in Subtree(g)) x.sd = ddol;
         }
 
         // ---- messages ----
@@ -204,7 +190,7 @@ namespace UnityEngine
             Pass(Live(), "LateUpdate");
             Pass(Live(), "OnGUI");
             Coroutines.Tick(true);
-            FlushDestroys(false);
+            FlushDestroys();
             while (pendingLoads.Count > 0)
             {
                 var loads = pendingLoads.ToList();

@@ -12,8 +12,6 @@ namespace UnityEngine.SceneManagement
         internal SceneData d;
         internal Scene(SceneData d) { this.d = d; }
         public string name => d?.name;
-        public int buildIndex => d?.buildIndex ?? -1;
-        public bool isLoaded => d != null && Runtime.scenes.Contains(d);
         public bool IsValid() => d != null;
         public GameObject[] GetRootGameObjects() => d?.roots.ToArray() ?? new GameObject[0];
     }
@@ -39,7 +37,7 @@ namespace UnityEngine.SceneManagement
             Runtime.pendingLoads.Add(() =>
             {
                 if (mode == LoadSceneMode.Single) Runtime.UnloadAllScenes();
-                var s = new SceneData(sceneName, reg.index);
+                var s = new SceneData(sceneName);
                 Runtime.scenes.Add(s);
                 if (mode == LoadSceneMode.Single) Runtime.active = s;
                 var before = Runtime.building;

@@ -15,14 +15,13 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
-            deltaTime = dt * timeScale; time += deltaTime;
+            deltaTime = dt; time += deltaTime;
         }
     }
 
@@ -60,7 +59,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static bool anyKey => held.Count > 0 || down.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static Vector3 mousePosition => EngineHost.mousePosition;
         public static Vector2 mouseScrollDelta => EngineHost.mouseScrollDelta;
         public static string inputString => EngineHost.inputString ?? "";
@@ -135,13 +133,9 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => EngineHost.log(message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => EngineHost.log("Warning: " + (message?.ToString() ?? "Null"));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => EngineHost.log("Error: " + (message?.ToString() ?? "Null"));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => EngineHost.log(exception.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
     public static class StackTraceUtility

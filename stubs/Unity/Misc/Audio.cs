@@ -8,7 +8,7 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine
 {
-    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+    public enum FFTWindow { Hamming }
 
     public class AudioSource : Behaviour
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemTriggerEventType { Inside, Outside, Enter, Exit }
+    public enum ParticleSystemTriggerEventType { Inside, Enter }
 
     public struct ParticleCollisionEvent { }
 
@@ -47,9 +47,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public int maxParticles { get => ps.maxParticles; set => ps.maxParticles = value; }
-            public MinMaxCurve startLifetime { get => ps.startLifetime; set => ps.startLifetime = value; }
-            public MinMaxCurve startSpeed { get => ps.startSpeed; set => ps.startSpeed = value; }
-            public MinMaxCurve startSize { get => ps.startSize; set => ps.startSize = value; }
         }
 
         public struct EmissionModule
@@ -57,7 +54,6 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
             public bool enabled { get => ps.emissionOn; set => ps.emissionOn = value; }
-            public MinMaxCurve rateOverTime { get => ps.rate; set => ps.rate = value; }
             public void SetBurst(int index, Burst burst)
             {
                 while (ps.bursts.Count <= index) ps.bursts.Add(new Burst(0f, 0f));
@@ -85,7 +81,6 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
-        public int particleCount => live.Count;
 
         public void Emit(int count) => Emit(new EmitParams(), count);
 

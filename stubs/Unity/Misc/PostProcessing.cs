@@ -6,7 +6,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public class ParameterOverride<T>
     {
         public T value;
-        public bool overrideState;
     }
 
     public sealed class BoolParameter : ParameterOverride<bool> { }
@@ -15,7 +14,7 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public abstract class PostProcessEffectSettings : Object
     {
-        public BoolParameter enabled = new BoolParameter { value = true, overrideState = true };
+        public BoolParameter enabled = new BoolParameter { value = true };
     }
 
     public sealed class Bloom : PostProcessEffectSettings { }

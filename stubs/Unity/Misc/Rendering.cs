@@ -42,8 +42,6 @@ namespace UnityEngine
         public Material material { get => mat ??= new Material { name = name + " (Instance)" }; set => mat = value; }
     }
 
-    public class MeshRenderer : Renderer { }
-
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;

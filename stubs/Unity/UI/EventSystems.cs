@@ -4,10 +4,9 @@ using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
 
     public class BaseEventData { }
     public class PointerEventData : BaseEventData { }
@@ -24,8 +23,6 @@ namespace UnityEngine.EventSystems
 
         void OnEnable() { if (!live.Contains(this)) live.Add(this); }
         void OnDisable() => live.Remove(this);
-
-        public GameObject currentSelectedGameObject => selected;
 
         public void SetSelectedGameObject(GameObject go)
         {
