@@ -3,32 +3,19 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using KindWords;
-using SoldeLia;
 using UnityEngine;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
     // J10 paper airplanes, J11 screensavers.
-    public class AirplaneTests : IDisposable
+    public class AirplaneTests
     {
-        // What the letter server stand-in logs (it writes to the console) while the test runs.
-        readonly StringWriter heard = new StringWriter();
-        readonly TextWriter stdout = Console.Out;
-        public AirplaneTests() => Console.SetOut(heard);
-        public void Dispose() => Console.SetOut(stdout);
-        int Fetches() => Regex.Matches(heard.ToString(), "getAirplanes ").Count;
+        static int Fetches(TestGame game) => Regex.Matches(game.Heard, "getAirplanes ").Count;
 
         static GameManager Gm => Player.Game;
         static bool Sees(string part) => Player.Visible().Any(v => v.text?.Contains(part) == true || v.label.EndsWith(part));
-
-        static void Call(Player p, Action<RequestCompleteCallback> call)
-        {
-            RequestResult got = null;
-            call(r => got = r);
-            Assert.True(p.WaitFor(() => got != null, 10));
-            Assert.Equal("ok", got.status);
-        }
 
         // Clicks through the deer until `done` holds.
         static void Advance(Player p, Func<bool> done) => Assert.True(p.WaitFor(() =>
@@ -139,10 +126,10 @@ namespace KindWords.Tests
             Assert.NotEqual(planes[0].timestamp, planes[1].timestamp);
 
             // All viewed and none new: one fetch per gap of 3 s, not one per reply.
-            int before = Fetches();
+            int before = Fetches(game);
             float until = Time.time + 25f;
             p.WaitFor(() => Time.time > until, 20);
-            Assert.InRange(Fetches() - before, 1, 6);
+            Assert.InRange(Fetches(game) - before, 1, 6);
         }
 
         [Fact]

@@ -1,39 +1,21 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using KindWords;
-using SoldeLia;
 using UnityEngine;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
     // J17 reports, J18 help and feedback, J19 notifications page.
-    public class ReportHelpTests : IDisposable
+    public class ReportHelpTests
     {
-        // What the letter server stand-in logs (it writes to the console) while the test runs.
-        readonly StringWriter heard = new StringWriter();
-        readonly TextWriter stdout = Console.Out;
-        public ReportHelpTests() => Console.SetOut(heard);
-        public void Dispose() => Console.SetOut(stdout);
-        bool ServerHeard(string part) => heard.ToString().Contains(part);
-
         static GameManager Gm => Player.Game;
         static string Me => Gm.torvilix.userStatus.guid;
-        static bool Sees(string part) => Player.Visible().Any(v => v.text?.Contains(part) == true || v.label.Contains(part));
         static string[] Labels() => Player.Visible().Where(v => v.kind == "toggle").Select(v => v.caption).ToArray();
         // The label modal's choices once it has faded in.
         static string[] Labels(Player p) { p.WaitFor(() => Labels().Length > 0, 5); return Labels(); }
-
-        static RequestResult Call(Player p, Action<RequestCompleteCallback> call)
-        {
-            RequestResult got = null;
-            call(r => got = r);
-            Assert.True(p.WaitFor(() => got != null, 10));
-            Assert.Equal("ok", got.status);
-            return got;
-        }
 
         // Clicks through the deer until `until` holds.
         static void Advance(Player p, Func<bool> until) => Assert.True(p.WaitFor(() =>
@@ -89,7 +71,7 @@ namespace KindWords.Tests
             Report(p, "It reads like spam.", "Worrying", "Nonsense");
             p.Do("click GameModeReport.reportButton");
             Assert.True(p.WaitToSee("Thank you for being kind!", 10));
-            Assert.True(ServerHeard("of request " + guid + " [Worrying|Nonsense]: It reads like spam."));
+            Assert.True(game.Heard.Contains("of request " + guid + " [Worrying|Nonsense]: It reads like spam."));
             AdvanceTo<GameModeViewRequests>(p);
         }
 
@@ -113,7 +95,7 @@ namespace KindWords.Tests
             p.Do("click GameModeReport.reportButton");
             Assert.True(p.WaitToSee("Thank you for being kind!", 10));
             string reply = Gm.modes.Get<GameModeInboxSortedByResponses>().letters[0].letter.responseguid;
-            Assert.True(ServerHeard("of response " + reply + " [Mean]: rude"), heard.ToString());
+            Assert.True(game.Heard.Contains("of response " + reply + " [Mean]: rude"), game.Heard);
 
             AdvanceTo<GameModeInboxSortedByResponses>(p);
             p.Do("click GameModeInboxSortedByResponses.backButton");
@@ -151,7 +133,7 @@ namespace KindWords.Tests
             p.Do("type Lovely game");
             p.Do("click sendButton");
             Shows(p, () => Sees("thanksDismiss"));
-            Assert.True(p.WaitFor(() => ServerHeard("feedback from " + Me + ": Lovely game"), 10));
+            Assert.True(p.WaitFor(() => game.Heard.Contains("feedback from " + Me + ": Lovely game"), 10));
             p.Do("click thanksDismiss");
             Shows(p, () => !Sees("thanksDismiss"));
             Assert.Equal("", Gm.modes.Get<GameModeHelp>().feedbackInput.text);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
@@ -13,9 +14,6 @@ namespace KindWords.Tests
         static bool Seen(string part) => Player.Visible().Exists(v => v.text?.Contains(part) == true || v.caption?.Contains(part) == true);
         static string Text(string label) => Player.Visible().FirstOrDefault(v => v.label == label)?.text;
         static bool Writing(string mode) => Player.Mode?.GetType().Name == mode && EngineHost.focused?.name == mode + ".input.inputField";
-
-        // Clicks NAME as soon as it shows and takes clicks.
-        static void Click(Player p, string name) => Assert.True(p.WaitFor(() => p.Do("click " + name).StartsWith("clicked"), 10), "no " + name + " in: " + p.Look());
 
         // Clicks through the deer's lines until `done` holds; returns each line shown whole.
         static List<string> Through(Player p, Func<bool> done, float seconds = 30)

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using KindWords;
-using SoldeLia;
 using UnityEngine;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
@@ -14,7 +14,6 @@ namespace KindWords.Tests
         const string Other = "11111111-2222-3333-4444-555555555555";
         static string Data => Application.persistentDataPath;
         static string SaveJson(string guid, int letters) => "{\"userGUID\":\"" + guid + "\",\"secret\":\"s\",\"lettersSent\":" + letters + "}";
-        static bool Sees(string part) => Player.Visible().Any(v => v.text?.Contains(part) == true || v.label.Contains(part));
 
         static Player ToSaveFiles(TestGame game, string name, string backup = null)
         {
@@ -102,15 +101,6 @@ namespace KindWords.Tests
             Assert.Contains("First &lt;b&gt;&amp; request", page);
             Assert.True(File.Exists(Path.Combine(Data, "Export", "style", "kw.css")));
             Assert.True(game.Logged("OpenURL: " + Path.Combine(Data, "Export")));
-        }
-
-        static RequestResult Call(Player p, Action<RequestCompleteCallback> call)
-        {
-            RequestResult got = null;
-            call(r => got = r);
-            Assert.True(p.WaitFor(() => got != null, 10));
-            Assert.Equal("ok", got.status);
-            return got;
         }
 
         [Fact]

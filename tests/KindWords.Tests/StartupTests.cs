@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using KindWords;
 using UnityEngine;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
@@ -37,9 +38,6 @@ namespace KindWords.Tests
             return said;
         }
 
-        // Clicks as soon as the widget is there and takes the click (titles fade in).
-        static void Press(Player p, string name) => Assert.True(p.WaitFor(() => p.Do("click " + name).StartsWith("clicked"), 10), name);
-
         static string DataFolder(TestGame game, string name) => Path.Combine(game.root, name, "data");
 
         static int ClosedPort()
@@ -57,11 +55,11 @@ namespace KindWords.Tests
             using var game = new TestGame();
             var p = game.Play("h");
             Assert.True(p.WaitToSee("shader model 4.0", 5));
-            Press(p, "quitButton");
+            Click(p, "quitButton");
             Assert.True(EngineHost.quitRequested);
 
             p = game.Play("h");
-            Press(p, "playButton");
+            Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeLogos>(20));
             Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
@@ -76,7 +74,7 @@ namespace KindWords.Tests
             {
                 var p = game.Play("c");
                 File.WriteAllText("serverlist.json", "{\"urls\": [\"http://127.0.0.1:" + newer.Port + "/\"]}");
-                Press(p, "playButton");
+                Click(p, "playButton");
                 Assert.True(p.WaitForMode<GameModeLogos>(20));
                 p.Do("key Escape");
                 Assert.True(p.WaitToSee("Version 2022.07.07 (update available!)", 10));
@@ -94,7 +92,7 @@ namespace KindWords.Tests
             // A closed port, or a server address whose query makes the server answer every call with an error.
             string url = unreachable ? "http://127.0.0.1:" + ClosedPort() + "/" : "http://127.0.0.1:" + game.Port + "/?action=nothing";
             File.WriteAllText("serverlist.json", "{\"urls\": [\"" + url + "\"]}");
-            Press(p, "playButton");
+            Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeDeerOverlay>(20));
             Assert.True(p.WaitToSee(told, 10));
             Assert.Contains(Player.Game.modes.gameModeStack, m => m is GameModeError);
@@ -108,9 +106,9 @@ namespace KindWords.Tests
             using var game = new TestGame();
             var p = game.Play("s");
             File.WriteAllText(Path.Combine(DataFolder(game, "s"), file), content);
-            Press(p, "playButton");
+            Click(p, "playButton");
             Assert.True(p.WaitToSee(asked, 10));
-            Press(p, "affirmativeButton");
+            Click(p, "affirmativeButton");
             Assert.True(p.WaitForMode<GameModeManageSaveFiles>(10));
             Assert.Contains(Player.Visible(), v => v.text == Path.Combine(DataFolder(game, "s"), file));
         }
@@ -120,7 +118,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.Play("t");
-            Press(p, "playButton");
+            Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeLogos>(20));
             p.RunSeconds(5.5f);
             Assert.IsType<GameModeLogos>(Player.Mode);
@@ -128,11 +126,11 @@ namespace KindWords.Tests
             Assert.IsType<GameModeTitle>(Player.Mode);
             Assert.True(p.WaitToSee(">Version 2022.07.07</link>", 5));
 
-            Press(p, "noticeButton");
+            Click(p, "noticeButton");
             var said = Talk(p, () => Player.Mode is GameModeTitle);
             Assert.Equal(new[] { "Hi there! Thanks for trying this early version.",
                 "Some things may be a little rough. If anything breaks, please tell us through Help.", "Be kind, and have fun!" }, said);
-            Press(p, "quitButton");
+            Click(p, "quitButton");
             Assert.True(EngineHost.quitRequested);
         }
 
@@ -141,11 +139,11 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.ToTitle("ana");
-            Press(p, "startButton");
+            Click(p, "startButton");
             var said = Talk(p, () => Focused("letterInputField"));
             Assert.Contains("Before we begin, would you write me a letter? Anything you like.", said);
             p.Do("type Dear deer, hello.");
-            Press(p, "submitLetterButton");
+            Click(p, "submitLetterButton");
             said = Talk(p, () => Focused("nameInputField"));
             Assert.Contains("Thank you! I'll keep it close.", said);
             p.Do("type Ana");
@@ -167,10 +165,10 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.ToTitle("bo");
-            Press(p, "startButton");
+            Click(p, "startButton");
             Talk(p, () => Focused("letterInputField"));
             p.Do("type Hi.");
-            Press(p, "submitLetterButton");
+            Click(p, "submitLetterButton");
             Talk(p, () => Focused("nameInputField"));
             game.server.Stop();
             p.Do("type Bo");
@@ -193,7 +191,7 @@ namespace KindWords.Tests
             Assert.Equal(guid, Player.Game.torvilix.userStatus.guid);
             Assert.True(Player.Game.torvilix.userStatus.isAuthenticated);
             Assert.Equal("c", Player.Game.settings.Get<SettingsModuleSignature>().signature);
-            Press(p, "startButton");
+            Click(p, "startButton");
             Assert.True(p.WaitForMode<GameModeRoom>(10));
             Assert.DoesNotContain(Player.Game.modes.gameModeStack, m => m is GameModeFirstTime);
         }
@@ -206,9 +204,9 @@ namespace KindWords.Tests
             using var game = new TestGame();
             var p = game.Play("u");
             File.WriteAllText(Path.Combine(DataFolder(game, "u"), "kindwords.json"), "{\"userGUID\": \"" + guid + "\", \"secret\": \"s\"}");
-            Press(p, "playButton");
+            Click(p, "playButton");
             Assert.True(p.WaitToSee("The post office doesn't know this account.", 10));
-            Press(p, "affirmativeButton");
+            Click(p, "affirmativeButton");
             Assert.True(p.WaitForMode<GameModeManageSaveFiles>(10));
         }
 
@@ -219,7 +217,7 @@ namespace KindWords.Tests
             var p = game.Play("n");
             string file = Path.Combine(DataFolder(game, "n"), "kindwords.json");
             File.WriteAllText(file, "{\"userGUID\": \"11111111-2222-3333-4444-555555555555\", \"secret\": \"\"}");
-            Press(p, "playButton");
+            Click(p, "playButton");
             var said = Talk(p, () => Player.Mode is GameModeLogos);
             Assert.Equal("Hmm. Your save file was missing its secret key, so I had to clear it.", said[0]);
             Assert.Equal("", JsonUtility.FromJson<SaveState>(File.ReadAllText(file)).userGUID);
@@ -237,7 +235,7 @@ namespace KindWords.Tests
             try
             {
                 var p = game.ToTitle("l");
-                Press(p, "noticeButton");
+                Click(p, "noticeButton");
                 // jp has one line of NoteToPlaytesters; a key without jp lines falls back to English.
                 Assert.Equal(new[] { "Yasashiku ne." }, Talk(p, () => Player.Mode is GameModeTitle));
                 Assert.Equal("Hmmm. I'm having trouble. Is your internet working?", Stringy.Get("NoConnection"));

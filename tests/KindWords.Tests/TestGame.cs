@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using SoldeLia;
 using UnityEngine;
 
 namespace KindWords.Tests
@@ -15,9 +16,14 @@ namespace KindWords.Tests
         public readonly string root = Path.Combine(Path.GetTempPath(), "kw-test-" + Path.GetRandomFileName());
         public readonly List<string> Log = new List<string>();
         readonly string workingFolder = Directory.GetCurrentDirectory();
+        // What the letter server stand-in logs (it writes to the console) while the test runs.
+        readonly StringWriter heard = new StringWriter();
+        readonly TextWriter stdout = Console.Out;
+        public string Heard => heard.ToString();
 
         public TestGame(IEnumerable<string> adminMessages = null)
         {
+            Console.SetOut(heard);
             Directory.CreateDirectory(root);
             server = new LetterServer.Server(0, null, null, Program.StartingStickers, adminMessages);
             server.Start();
@@ -79,6 +85,21 @@ namespace KindWords.Tests
             lock (Log) return Log.Exists(l => l.Contains(part));
         }
 
+        public static bool Sees(string part) => Player.Visible().Exists(v => v.text?.Contains(part) == true || v.label.Contains(part));
+
+        // Clicks NAME as soon as it shows and takes clicks (titles fade in).
+        public static void Click(Player p, string name) => Xunit.Assert.True(p.WaitFor(() => p.Do("click " + name).StartsWith("clicked"), 10), "no " + name + " in: " + p.Look());
+
+        // Sends a request to the letter server and waits for an "ok" reply.
+        public static RequestResult Call(Player p, Action<RequestCompleteCallback> call)
+        {
+            RequestResult got = null;
+            call(r => got = r);
+            Xunit.Assert.True(p.WaitFor(() => got != null, 10));
+            Xunit.Assert.Equal("ok", got.status);
+            return got;
+        }
+
         static void Assert(bool ok, string what)
         {
             if (!ok) throw new Exception("did not reach " + what);
@@ -90,6 +111,7 @@ namespace KindWords.Tests
             EngineHost.log = Console.WriteLine;
             Directory.SetCurrentDirectory(workingFolder);
             try { Directory.Delete(root, true); } catch (IOException) { }
+            Console.SetOut(stdout);
         }
     }
 }
