@@ -87,13 +87,15 @@ public class Stringy : MonoBehaviour
 
 
     /// <summary>
-    /// Counts current-language entries only, so GetList returns an empty list when only English
-    /// entries exist.
+    /// Counts current-language entries, falling back to English as Get does, so GetList returns
+    /// the English entries when the current language has none.
     /// </summary>
     public static int Count(string id, string type)
     {
         if (byID.ContainsKey(currentLanguage + "-" + id + "/" + type))
             return byID[currentLanguage + "-" + id + "/" + type].Count;
+        if (byID.ContainsKey("en-" + id + "/" + type))
+            return byID["en-" + id + "/" + type].Count;
         return 0;
     }
 

@@ -82,8 +82,8 @@ namespace KindWords
 
 
         /// <summary>
-        /// Resets the sticker display but not stickerID, so a sticker chosen for an earlier letter
-        /// is still sent unless a new one is picked.
+        /// Resets the sticker display and stickerID, so a sticker chosen for an earlier letter is
+        /// not sent with this one unless it is picked again.
         /// </summary>
         public void SetRequest(SoldeLia.LetterRequest request)
         {
@@ -93,7 +93,7 @@ namespace KindWords
 
             addStickerText.gameObject.SetActive(true);
             stickersButton.image.sprite = missingStickerSprite;
-
+            stickerID = "";
 
         }
 
@@ -223,8 +223,8 @@ namespace KindWords
         }
 
         /// <summary>
-        /// An invalid ID resets the button to the placeholder but leaves the previous stickerID in
-        /// place.
+        /// An invalid ID resets the button to the placeholder and clears stickerID, so the letter
+        /// goes without a sticker as the screen shows.
         /// </summary>
         public void OnStickerSelected(string stickerID)
         {
@@ -239,7 +239,7 @@ namespace KindWords
             {
                 addStickerText.gameObject.SetActive(true);
                 stickersButton.image.sprite = missingStickerSprite;
-
+                this.stickerID = "";
             }
         }
 

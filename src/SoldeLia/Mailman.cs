@@ -677,10 +677,14 @@ namespace SoldeLia
 						//it may be retrying the same URL if this is a fallback strategy
 						networkStatus.networkState = NetworkStates.NETWORK_ERROR;
 						log.Record("Error checking server", www.error);
+						networkStatus.currentServer = server;
 					}
 					else if (www.isHttpError)
 					{
 						log.Record("Error checking server", www.error);
+						server.serverState = ServerStates.ERROR;
+						server.errorMessage = www.error;
+						networkStatus.currentServer = server;
 					}
 					else
 					{
@@ -689,8 +693,8 @@ namespace SoldeLia
 							log.Record("Null server response from", www.url);
 							server.serverState = ServerStates.ERROR;
 							server.errorMessage = "Null server response";
-							// A failing server is still made current, so currentServer is never
-							// null once any server has answered.
+							// A failing server is still made current, as on the network and HTTP
+							// errors above, so currentServer is never null once a server was tried.
 							networkStatus.currentServer = server;
 						}
 						else

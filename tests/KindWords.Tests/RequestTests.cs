@@ -146,7 +146,7 @@ namespace KindWords.Tests
         }
 
         [Fact]
-        public void MakeRequest_ServerDown_DeerTellsTheErrorAndTheTextStays()
+        public void MakeRequest_ServerDown_DeerTellsTheErrorAndTheTextStays_ServerBackSends()
         {
             using var game = new TestGame();
             var p = game.ToRoom("ana");
@@ -162,6 +162,12 @@ namespace KindWords.Tests
             Assert.True(game.Logged("Something went wrong: Cannot connect to destination host"));
             Assert.IsType<GameModeMakeRequest>(Player.Mode);
             Assert.Equal("Hello?", Text("GameModeMakeRequest.input.inputField"));
+
+            game.server.Start();
+            Click(p, "sendButton");
+            Click(p, "Send");
+            said = Through(p, () => Player.Mode is GameModeRoom);
+            Assert.Contains("Your request is on its way! I'll let you know when someone writes back.", said);
         }
         [Fact]
         public void ViewRequests_NoneToRead_ThenServerDown_DeerSaysSo()
@@ -178,11 +184,17 @@ namespace KindWords.Tests
             Assert.Equal(new[] { "Hmm, I couldn't fetch any requests. Let's try again soon." }, said);
         }
 
-        // Replies to the card shown; returns what the deer said until the pile (or the room) is back.
-        static List<string> Reply(Player p, string text, bool confirm = false)
+        // Replies to the card shown, picking the stickers given in turn; returns what the deer said until the pile (or the room) is back.
+        static List<string> Reply(Player p, string text, bool confirm = false, params string[] stickers)
         {
             Click(p, "reply");
             Through(p, () => Writing("GameModeComposeLetter"));
+            foreach (string sticker in stickers)
+            {
+                Click(p, "stickersButton");
+                Click(p, sticker);
+                Assert.True(p.WaitFor(() => Writing("GameModeComposeLetter"), 5));
+            }
             p.Do("type " + text);
             Click(p, "sendButton");
             Assert.True(p.WaitToSee("Are you sure you want to send this letter?", 5));
@@ -238,6 +250,24 @@ namespace KindWords.Tests
             Assert.DoesNotContain(said, l => l.Contains("song"));
             Assert.Equal(3, Player.Game.saves.Get().lettersSent);
             Assert.Equal(2, Player.Game.music.GetUnlockedTracks().Count);
+        }
+
+        [Fact]
+        public void Reply_GoesWithTheStickerTheScreenShows()
+        {
+            using var game = new TestGame();
+            var ana = game.ToRoom("ana");
+            foreach (var r in new[] { "One.", "Two.", "Three." }) Call(ana, cb => Player.Game.torvilix.CreateRequest(r, cb));
+            var bob = game.ToRoom("bob");
+            Click(bob, "viewRequestsButton");
+            Assert.True(bob.WaitToSee("reply", 10));
+            Reply(bob, "With a lamp.", false, "Bedroom.lamp");
+            Reply(bob, "Without one.");
+            Reply(bob, "Lamp, then none.", false, "Bedroom.lamp", "noneButton");
+
+            ana = game.ToTitle("ana");
+            var sent = Call(ana, cb => Player.Game.torvilix.GetInboxSortedByNewest(0, cb)).body.responses;
+            Assert.Equal(new[] { "Lamp, then none.:", "Without one.:", "With a lamp.:lamp" }, sent.Select(r => r.response + ":" + r.stickerid));
         }
     }
 }

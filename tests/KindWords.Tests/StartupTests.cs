@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using KindWords;
 using UnityEngine;
 using Xunit;
@@ -83,14 +84,23 @@ namespace KindWords.Tests
         }
 
         [Theory]
-        [InlineData(true, "Hmmm. I'm having trouble. Is your internet working?")]
-        [InlineData(false, "Could not recognize user id format")]
-        public void J2_ConnectFailureIsToldByTheDeer(bool unreachable, string told)
+        [InlineData("closed", "Hmmm. I'm having trouble. Is your internet working?")]
+        [InlineData("error", "Could not recognize user id format")]
+        [InlineData("http500", "HTTP/1.1 500 Internal Server Error")]
+        public void J2_ConnectFailureIsToldByTheDeer(string server, string told)
         {
             using var game = new TestGame();
             var p = game.Play("c");
-            // A closed port, or a server address whose query makes the server answer every call with an error.
-            string url = unreachable ? "http://127.0.0.1:" + ClosedPort() + "/" : "http://127.0.0.1:" + game.Port + "/?action=nothing";
+            // A closed port, a server address whose query makes the server answer every call with an error,
+            // or a server that answers every call with HTTP 500 and an empty body.
+            string url = server == "error" ? "http://127.0.0.1:" + game.Port + "/?action=nothing" : "http://127.0.0.1:" + ClosedPort() + "/";
+            using var http500 = new HttpListener();
+            if (server == "http500")
+            {
+                http500.Prefixes.Add(url);
+                http500.Start();
+                Task.Run(async () => { while (http500.IsListening) { var c = await http500.GetContextAsync(); c.Response.StatusCode = 500; c.Response.Close(); } });
+            }
             File.WriteAllText("serverlist.json", "{\"urls\": [\"" + url + "\"]}");
             Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeDeerOverlay>(20));
@@ -161,7 +171,7 @@ namespace KindWords.Tests
         }
 
         [Fact]
-        public void J4_ServerErrorAtCreateUserAsksForTheNameAgain()
+        public void J4_ServerDownAtCreateUserAsksForTheNameAgain_ServerBackCreatesIt()
         {
             using var game = new TestGame();
             var p = game.ToTitle("bo");
@@ -178,6 +188,12 @@ namespace KindWords.Tests
             Assert.Contains("I heard the postmaster yell something about <color=#222299>\"Cannot connect to destination host\"</color>", said);
             Assert.Equal("Let's try that again! What did you say your name was?", said.Last());
             Assert.Equal("", JsonUtility.FromJson<SaveState>(File.ReadAllText(Path.Combine(DataFolder(game, "bo"), "kindwords.json"))).userGUID);
+
+            game.server.Start();
+            p.Do("key Return");
+            said = Talk(p, () => Player.Mode is GameModeRoom, 60);
+            Assert.Contains("All done! Your mailbox is ready.", said);
+            Assert.True(Player.Game.torvilix.userStatus.isAuthenticated);
         }
 
         [Fact]
@@ -241,6 +257,22 @@ namespace KindWords.Tests
                 Assert.Equal("Hmmm. I'm having trouble. Is your internet working?", Stringy.Get("NoConnection"));
             }
             finally { Stringy.currentLanguage = "en"; }
+        }
+
+        [Fact]
+        public void J23_JapaneseSystemWithEnglishLinesOnlySaysThemInEnglish()
+        {
+            using var game = new TestGame();
+            var system = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("ja-JP");
+            try
+            {
+                var p = game.ToTitle("j");
+                Assert.Equal("jp", Stringy.currentLanguage);
+                Click(p, "noticeButton");
+                Assert.Equal(3, Talk(p, () => Player.Mode is GameModeTitle).Count);
+            }
+            finally { CultureInfo.CurrentUICulture = system; Stringy.currentLanguage = "en"; }
         }
 
         [Fact]
