@@ -178,8 +178,9 @@ public static class Builder
     {
         var mode = (GameModeBase)Obj(t.Name, parent).AddComponent(t);
         mode.gm = gm;
-        // The sticker picker never fades a top group in (its GainFocus skips the base): its widgets sit in its background group.
-        if (t != typeof(GameModeSelectStickerForLetter)) mode.topCanvasGroup = Add<CanvasGroup>(t.Name + ".topCanvasGroup", mode.transform);
+        // The sticker picker and the connect mode never fade a top group in (their GainFocus skips the base): the picker's
+        // widgets sit in its background group, the connect mode's message under its own parent.
+        if (t != typeof(GameModeSelectStickerForLetter) && t != typeof(GameModeInitialize)) mode.topCanvasGroup = Add<CanvasGroup>(t.Name + ".topCanvasGroup", mode.transform);
         Fill(mode, mode.topCanvasGroup != null ? mode.topCanvasGroup.transform : mode.transform);
         return mode;
     }

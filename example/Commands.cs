@@ -27,10 +27,12 @@ public class Player
     public Player(bool realTime = false) { this.realTime = realTime; EngineHost.quitRequested = false; EngineHost.focused = null; }
 
     // A session as the start begins it: the play folder (working folder, serverlist.json pointing at 127.0.0.1:port,
-    // persistentDataPath under it), the scenes registered, scene 0 (or `scene`) loaded and started.
+    // persistentDataPath under it), Windows Explorer's stand-in on the PATH, the scenes registered, scene 0 (or `scene`) loaded and started.
     public static Player Start(string playFolder, int port, string scene = null, bool realTime = false)
     {
         Program.PreparePlayFolder(playFolder, port);
+        string explorer = System.IO.Path.Combine(AppContext.BaseDirectory, "Explorer"), path = Environment.GetEnvironmentVariable("PATH");
+        if (!path.StartsWith(explorer)) Environment.SetEnvironmentVariable("PATH", explorer + System.IO.Path.PathSeparator + path);
         Scenes.Register();
         if (scene != null) SceneManager.LoadScene(scene); else SceneManager.LoadScene(0);
         var p = new Player(realTime);
@@ -65,23 +67,6 @@ public class Player
 
     public void RunFrames(int n) { for (int i = 0; i < n && !EngineHost.quitRequested; i++) Frame(); }
     public void RunSeconds(float seconds) => RunFrames((int)Math.Ceiling(seconds / Step));
-
-    // Runs frames until the condition holds or `seconds` of real time pass (server replies come in real time).
-    public bool WaitFor(Func<bool> condition, float seconds)
-    {
-        var sw = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (sw.Elapsed.TotalSeconds > seconds || EngineHost.quitRequested) return false;
-            Frame();
-            if (!realTime) Thread.Sleep(1);
-        }
-        return true;
-    }
-    public bool WaitForMode<T>(float seconds) => WaitFor(() => Mode is T, seconds);
-    // Waits until a visible text or widget shows `part` in its content or name.
-    public bool WaitToSee(string part, float seconds) =>
-        WaitFor(() => Visible().Any(v => v.text?.Contains(part) == true || v.caption?.Contains(part) == true || v.label.Contains(part)), seconds);
 
     static string ModeLine()
     {

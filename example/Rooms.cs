@@ -11,7 +11,8 @@ public static class Rooms
 {
     public static StickerSheet[] Sheets = new StickerSheet[0];
 
-    // One room per roomID of Stickers/stickers.json: a RoomObject per sticker (its camera, its click animation),
+    // One room per roomID of Stickers/stickers.json: a RoomObject per sticker (its model with the click animation, and
+    // beside the model its camera, which stays on when the model is hidden),
     // the kid, the deer, the stereo, and a sticker sheet whose stickers point at the room's objects.
     public static void Register()
     {
@@ -48,11 +49,11 @@ public static class Rooms
             {
                 var obj = Obj(meta.id, go.transform).AddComponent<RoomObject>();
                 obj.id = meta.id;
-                obj.parent = obj.gameObject;
+                obj.parent = Obj(meta.id + ".model", obj.transform);
                 obj.canBeGrantedToNewUser = n++ < 2;
                 obj.cam = Add<CinemachineVirtualCamera>(meta.id + ".cam", obj.transform);
-                var click = obj.gameObject.AddComponent<AnimateOnMouseClick>();
-                click.thisAnim = obj.gameObject.AddComponent<Animator>();
+                var click = obj.parent.AddComponent<AnimateOnMouseClick>();
+                click.thisAnim = obj.parent.AddComponent<Animator>();
                 click.scaleObject = true;
 
                 var s = Button(sheetName + "." + meta.id, sheetGo.transform, null).gameObject.AddComponent<StickerSheetSticker>();

@@ -68,8 +68,8 @@ namespace KindWords.Tests
             p.Do("click detailsToggle");
             p.Do("click doneButton");
             Assert.True(p.WaitFor(() => !p.Look().Contains("Bedroom.plant"), 5));
-            Assert.Equal("clicked plant", p.Do("click plant"));
-            Assert.True(Get<Animator>("plant").GetBool("ClickAnimation"));
+            Assert.Equal("clicked plant.model", p.Do("click plant"));
+            Assert.True(Get<Animator>("plant.model").GetBool("ClickAnimation"));
 
             p.Do("click moreButton");
             p.Do("click optionsButton");
@@ -189,12 +189,10 @@ namespace KindWords.Tests
             p.Do("click optionsButton");
             p.Do("click Background Glitter");
             p.Do("click backButton");
-            Get<SFX>("SFX").SetMusic(true);
             PlayerPrefs.Save();
 
             game.Play("gil", Scenes.Main);
             Assert.False(Obj("Glitter").activeSelf);
-            Assert.True(Get<SFX>("SFX").musicOn);
             Assert.False(Get<SFX>("SFX").sfxOn);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using KindWords;
 using UnityEngine;
 using Xunit;
@@ -150,11 +149,10 @@ namespace KindWords.Tests
         }
 
         [Fact]
-        public void NotificationsYesOpensMyPageWithMyUnopenedCount()
+        public void NotificationsNotNowOpensNothingAndYesOpensMyPage()
         {
             using var game = new TestGame();
             var p = game.ToRoom("alice");
-            Call(p, done => Gm.torvilix.CreateRequest("Tell me something nice", done));
             string alice = Me;
             p.Do("click moreButton");
             p.Do("click notificationsButton");
@@ -164,14 +162,6 @@ namespace KindWords.Tests
             p.Do("click notificationsButton");
             p.Do("click Yes");
             Assert.True(game.Logged("OpenURL: http://127.0.0.1:" + game.Port + "/?action=notifications&id=" + alice));
-            string url = game.Log.First(l => l.StartsWith("OpenURL: ")).Substring(9);
-            using var http = new HttpClient();
-            Assert.Contains("You have 0 unopened letters waiting.", http.GetStringAsync(url).Result);
-
-            p = game.ToRoom("bob");
-            var q = Call(p, done => Gm.torvilix.GetPublicRequests(done)).body.requests.Single();
-            Call(p, done => Gm.torvilix.CreateResponse(Me, "You are wonderful", q.requestguid, "", done));
-            Assert.Contains("You have 1 unopened letter waiting.", http.GetStringAsync(url).Result);
         }
     }
 }

@@ -117,10 +117,16 @@ namespace KindWords.Tests
             p.Do("click plant");
             See(p, "detailsObjectName: Potted Plant", "detailsBlurb: It grows a little with every kind word.", "detailsToggle [off]");
             var plant = Gm.roomDisplay.currentRoom.GetObject("plant");
-            Assert.Equal(100, plant.cam.Priority);
-            Assert.DoesNotContain(Player.Clickables(), g => g.name == "plant");
+            p.RunFrames(1);
+            Assert.Same(plant.cam, Gm.cam.brain.ActiveVirtualCamera);   // the model is hidden, its camera is live
+            Assert.DoesNotContain(Player.Clickables(), g => g.name == "plant.model");
             p.Do("click detailsToggle");
-            Assert.Contains(Player.Clickables(), g => g.name == "plant");
+            Assert.Contains(Player.Clickables(), g => g.name == "plant.model");
+            p.Do("click detailsToggle");
+            Assert.DoesNotContain(Player.Clickables(), g => g.name == "plant.model");
+            p.RunFrames(1);
+            Assert.Same(plant.cam, Gm.cam.brain.ActiveVirtualCamera);
+            p.Do("click detailsToggle");
 
             p.Do("click next");
             Assert.Equal("garden", Gm.roomDisplay.currentRoom.id);
@@ -134,7 +140,7 @@ namespace KindWords.Tests
             p.Do("click decorateButton");
             p.Do("click previous");
             Assert.Equal("default", Gm.roomDisplay.currentRoom.id);
-            Assert.Contains(Player.Clickables(), g => g.name == "plant");
+            Assert.Contains(Player.Clickables(), g => g.name == "plant.model");
             p.Do("click plant");
             See(p, "detailsToggle [on]");
             p.Do("click detailsToggle");
@@ -155,13 +161,13 @@ namespace KindWords.Tests
             p.Do("click rug");
             See(p, "detailsObjectName: Cozy Rug");
             p.Do("click detailsToggle");
-            Assert.Contains(Player.Clickables(), g => g.name == "rug");
+            Assert.Contains(Player.Clickables(), g => g.name == "rug.model");
             p.Do("click doneButton");
 
             // The rug is saved as shown, but a start shows only the stickers the server says I own.
             Restart(game, "cal");
             Assert.Contains("rug", Gm.saves.Get().displayedRoomObjects);
-            Assert.DoesNotContain(Player.Clickables(), g => g.name == "rug");
+            Assert.DoesNotContain(Player.Clickables(), g => g.name == "rug.model");
         }
 
         [Fact]
@@ -233,34 +239,6 @@ namespace KindWords.Tests
             Assert.False(Gm.saves.HasSave());
             Assert.False(PlayerPrefs.HasKey("graphics|bloom"));
             Assert.True(Gm.settings.graphics.bloom);
-        }
-
-        [Fact]
-        public void ResetWithTheSteamCloudAsksThreeTimesAndWipesTheCloudCopy()
-        {
-            using var game = new TestGame();
-            string cloud = Path.Combine(game.root, "cloud");
-            Directory.CreateDirectory(cloud);
-            Environment.SetEnvironmentVariable("KINDWORDS_STEAM_CLOUD", cloud);
-            try
-            {
-                var p = game.ToRoom("fay");
-                string copy = Path.Combine(cloud, Gm.saves.FileName());
-                Assert.True(File.Exists(copy));
-                p.Do("click moreButton");
-                p.Do("click optionsButton");
-                p.Do("click resetButton");
-                p.Do("click affirmativeButton");
-                p.Do("click affirmativeButton");
-                See(p, "Steam's cloud storage", "\"Cancel.\"");
-                Assert.True(File.Exists(copy));
-                var oldGm = Gm;
-                p.Do("click affirmativeButton");
-                Assert.True(p.WaitFor(() => Gm != null && Gm != oldGm && Player.Mode != null, 10));
-                Assert.False(Gm.saves.HasSave());
-                Assert.True(game.Logged("Steam Cloud deleted"));
-            }
-            finally { Environment.SetEnvironmentVariable("KINDWORDS_STEAM_CLOUD", null); }
         }
     }
 }

@@ -36,6 +36,8 @@ namespace KindWords.Tests
             Assert.True(Sees("Unreadable"));
 
             string row = Player.Visible().First(v => v.text?.EndsWith("kindwords.json1") == true).label.Split('/')[0];
+            p.Do("click " + row + "/LocalSaveWidget.viewButton");   // Windows Explorer's stand-in reveals it
+            Assert.DoesNotContain(game.Log, l => l.Contains("Exception"));
             p.Do("click " + row + "/LocalSaveWidget.loadButton");
             Assert.True(p.WaitToSee("Load this save? The game will restart.", 2));
             p.Do("click affirmativeButton");

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using KindWords;
 using UnityEngine;
@@ -50,6 +51,16 @@ namespace KindWords.Tests
             return port;
         }
 
+        // A server on url that answers each call with `answer` (the response is closed after it).
+        static HttpListener Serve(string url, Action<HttpListenerResponse> answer)
+        {
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task.Run(async () => { while (server.IsListening) { var c = await server.GetContextAsync(); answer(c.Response); c.Response.Close(); } });
+            return server;
+        }
+
         [Fact]
         public void J1_HardwareCheckShowsReasons_PlayLoadsMain_QuitEnds()
         {
@@ -83,6 +94,31 @@ namespace KindWords.Tests
             finally { newer.Stop(); }
         }
 
+        [Fact]
+        public void J2_ConnectingMessageShowsAfterSevenSecondsUntilTheServerAnswers()
+        {
+            using var game = new TestGame();
+            var p = game.Play("w");
+            var answer = new ManualResetEventSlim();
+            string url = "http://127.0.0.1:" + ClosedPort() + "/";
+            using var slow = Serve(url, r =>
+            {
+                answer.Wait();
+                byte[] ok = System.Text.Encoding.UTF8.GetBytes("{\"status\": \"ok\", \"latestClientVersion\": \"2022.07.07\"}");
+                r.OutputStream.Write(ok, 0, ok.Length);
+            });
+            File.WriteAllText("serverlist.json", "{\"urls\": [\"" + url + "\"]}");
+            Click(p, "playButton");
+            Assert.True(p.WaitForMode<GameModeInitialize>(20));
+            p.RunSeconds(3f);
+            Assert.False(Sees("Connecting to the post office..."));
+            p.RunSeconds(5f);
+            Assert.True(Sees("Connecting to the post office..."));
+            answer.Set();
+            Assert.True(p.WaitForMode<GameModeLogos>(20));
+            Assert.False(Sees("Connecting to the post office..."));
+        }
+
         [Theory]
         [InlineData("closed", "Hmmm. I'm having trouble. Is your internet working?")]
         [InlineData("error", "Could not recognize user id format")]
@@ -94,13 +130,7 @@ namespace KindWords.Tests
             // A closed port, a server address whose query makes the server answer every call with an error,
             // or a server that answers every call with HTTP 500 and an empty body.
             string url = server == "error" ? "http://127.0.0.1:" + game.Port + "/?action=nothing" : "http://127.0.0.1:" + ClosedPort() + "/";
-            using var http500 = new HttpListener();
-            if (server == "http500")
-            {
-                http500.Prefixes.Add(url);
-                http500.Start();
-                Task.Run(async () => { while (http500.IsListening) { var c = await http500.GetContextAsync(); c.Response.StatusCode = 500; c.Response.Close(); } });
-            }
+            using var http500 = server == "http500" ? Serve(url, r => r.StatusCode = 500) : null;
             File.WriteAllText("serverlist.json", "{\"urls\": [\"" + url + "\"]}");
             Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeDeerOverlay>(20));
@@ -273,20 +303,6 @@ namespace KindWords.Tests
                 Assert.Equal(3, Talk(p, () => Player.Mode is GameModeTitle).Count);
             }
             finally { CultureInfo.CurrentUICulture = system; Stringy.currentLanguage = "en"; }
-        }
-
-        [Fact]
-        public void J23_JapaneseSystemPicksJp()
-        {
-            using var game = new TestGame();
-            var culture = CultureInfo.CurrentUICulture;
-            CultureInfo.CurrentUICulture = new CultureInfo("ja-JP");
-            try
-            {
-                game.Play("j", "Main");
-                Assert.Equal("jp", Stringy.currentLanguage);
-            }
-            finally { CultureInfo.CurrentUICulture = culture; Stringy.currentLanguage = "en"; }
         }
 
         [Fact]

@@ -3,9 +3,33 @@ using System.Collections.Generic;
 using System.IO;
 using SoldeLia;
 using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace KindWords.Tests
 {
+    /// <summary>The tests' waits: frames run until a condition holds or a limit of real time passes.</summary>
+    public static class PlayerWaits
+    {
+        // Runs frames until the condition holds or `seconds` of real time pass (server replies come in real time).
+        public static bool WaitFor(this Player p, Func<bool> condition, float seconds)
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (sw.Elapsed.TotalSeconds > seconds || EngineHost.quitRequested) return false;
+                p.Frame();
+                System.Threading.Thread.Sleep(1);
+            }
+            return true;
+        }
+        public static bool WaitForMode<T>(this Player p, float seconds) => p.WaitFor(() => Player.Mode is T, seconds);
+        // Waits until a visible text or widget shows `part` in its content or name.
+        public static bool WaitToSee(this Player p, string part, float seconds) =>
+            p.WaitFor(() => Player.Visible().Exists(v => v.text?.Contains(part) == true || v.caption?.Contains(part) == true || v.label.Contains(part)), seconds);
+    }
+
     /// <summary>
     /// One test's world: a letter server on a free port, a folder per player, and players driving the
     /// scenes the start builds with the start's own commands. Log lines are kept in Log.

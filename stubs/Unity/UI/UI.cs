@@ -34,7 +34,6 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
         public Graphic targetGraphic;
-        [SerializeField] bool m_Selected;
 
         public Image image
         {
@@ -61,9 +60,8 @@ namespace UnityEngine.UI
             else OnSelect(null);
         }
 
-        public bool isSelected => m_Selected;
-        public virtual void OnSelect(BaseEventData eventData) { m_Selected = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { m_Selected = false; }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable
