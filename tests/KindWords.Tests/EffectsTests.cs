@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
@@ -198,15 +196,6 @@ namespace KindWords.Tests
 
         // ---- J25: the network check scene ----
 
-        static int DeadPort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         static void Check(TestGame game, Player p, params string[] urls)
         {
             File.WriteAllText("serverlist.json", "{\"urls\": [" + string.Join(",", urls.Select(u => "\"" + u + "\"")) + "]}");
@@ -234,7 +223,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.Play("ord", Scenes.NetworkTest);
-            string dead = "http://127.0.0.1:" + DeadPort() + "/", live = "http://127.0.0.1:" + game.Port + "/";
+            string dead = "http://127.0.0.1:" + TestGame.ClosedPort() + "/", live = "http://127.0.0.1:" + game.Port + "/";
             Check(game, p, dead, live, live + "second/");
             Assert.True(game.Logged("[Error checking server] Cannot connect to destination host"));
             Assert.True(game.Logged("Status UP. Server count: 3"));
@@ -248,7 +237,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.Play("err", Scenes.NetworkTest);
-            Check(game, p, "http://127.0.0.1:" + DeadPort() + "/");
+            Check(game, p, "http://127.0.0.1:" + TestGame.ClosedPort() + "/");
             Assert.True(game.Logged("Network Status : [Network Status] Status NETWORK_ERROR. Server count: 1"));
             Assert.False(game.Logged("Server selected"));
             Assert.False(game.Logged("Unable to connect to network"));

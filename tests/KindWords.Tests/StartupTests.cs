@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using KindWords;
@@ -41,15 +40,6 @@ namespace KindWords.Tests
         }
 
         static string DataFolder(TestGame game, string name) => Path.Combine(game.root, name, "data");
-
-        static int ClosedPort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         // A server on url that answers each call with `answer` (the response is closed after it).
         static HttpListener Serve(string url, Action<HttpListenerResponse> answer)

@@ -104,6 +104,16 @@ namespace KindWords.Tests
             return p;
         }
 
+        // A loopback port that nothing listens on.
+        public static int ClosedPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         public bool Logged(string part)
         {
             lock (Log) return Log.Exists(l => l.Contains(part));
