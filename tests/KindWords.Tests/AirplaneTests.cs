@@ -61,6 +61,8 @@ namespace KindWords.Tests
             var plane = Gm.airplanes.airplanesData[0];
             p.Do("click AirplaneFlock");
             Assert.True(Player.Mode is GameModeViewAirplane);
+            p.Do("click backingArea");
+            Assert.True(Player.Mode is GameModeViewAirplane);
             Assert.True(Sees("Write me at bob@example.org"));
             Assert.True(plane.viewed);
             string saved = File.ReadAllText(Directory.GetFiles(Path.Combine(game.root, "alice"), "kindwords.json", SearchOption.AllDirectories)[0]);
@@ -68,8 +70,6 @@ namespace KindWords.Tests
             Assert.Contains("\"airplaneListTail\": \"" + plane.timestamp, saved);
             // None left unviewed: more are fetched outside the saved window, which holds bob's only airplane.
             Assert.True(p.WaitFor(() => Gm.airplanes.airplanesData.Count == 0, 10));
-            p.Do("click backingArea");
-            Assert.True(Player.Mode is GameModeViewAirplane);
             p.RunSeconds(1f);
             p.Do("click backingArea");
             Assert.True(Player.Mode is GameModeRoom);

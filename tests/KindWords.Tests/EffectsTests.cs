@@ -80,7 +80,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.Play("tia");
-            p.Do("click playButton");
+            TestGame.Click(p, "playButton");
             Assert.True(p.WaitForMode<GameModeLogos>(20));
             const string full = "Zalvetro presents... a game about writing kind letters";
             var seen = new List<string>();

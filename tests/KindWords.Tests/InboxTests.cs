@@ -3,6 +3,7 @@ using System.Linq;
 using KindWords;
 using SoldeLia;
 using Xunit;
+using static KindWords.Tests.TestGame;
 
 namespace KindWords.Tests
 {
@@ -26,12 +27,6 @@ namespace KindWords.Tests
             Call(p, cb => Mail.CreateResponse(Mail.userStatus.guid, text, requestguid, sticker, cb)).body.responses[0].responseguid;
 
         static void See(Player p, string part) => Assert.True(p.WaitToSee(part, 15), "never saw \"" + part + "\":\n" + p.Look());
-
-        static void Click(Player p, string name)
-        {
-            See(p, name);
-            p.Do("click " + name);
-        }
 
         static void Mode<T>(Player p) => Assert.True(p.WaitForMode<T>(15), "not in " + typeof(T).Name + ":\n" + p.Look());
 
@@ -160,6 +155,7 @@ namespace KindWords.Tests
             Mode<GameModeRoom>(p);
             Assert.Equal("Only a little.", Call(p, cb => Mail.GetInboxSortedByNewest(0, cb)).body.responses.Single().response);
             Click(p, "inboxButton");
+            See(p, "From: ");
             Click(p, "deleteButton");
             See(p, "Delete this request?");
             Click(p, "affirmativeButton");

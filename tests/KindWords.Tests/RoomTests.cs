@@ -14,12 +14,12 @@ namespace KindWords.Tests
 
         // Ends the session as the start does at exit (preferences to disk), drops the preferences held in memory so they are
         // read back from the file as a new process would, and starts the player again in the same folder.
-        static Player Restart(TestGame game, string name)
+        static Player Restart(TestGame game, string name, Action atMain = null)
         {
             PlayerPrefs.Save();
             EngineHost.persistentDataPath = game.root;
             PlayerPrefs.HasKey("");
-            return game.ToRoom(name);
+            return game.ToRoom(name, null, atMain);
         }
 
         static void See(Player p, params string[] parts)
@@ -37,6 +37,7 @@ namespace KindWords.Tests
             var p = game.ToRoom("ann");
             var music = Gm.music;
             Assert.Equal("Ponderer", music.GetCurrent().title);
+            music.musicAudioSource.loop = true; // the placeholder tracks are short: the playing one holds while the screen is used
             music.UnlockTrack(music.GetNextLockedTrack());
             music.UnlockTrack(music.GetNextLockedTrack());
 
@@ -62,12 +63,13 @@ namespace KindWords.Tests
             Assert.True(p.WaitForMode<GameModeRoom>(5));
 
             // Ponderer ends: the excluded Pushing Up is passed over.
+            music.musicAudioSource.loop = false;
             Assert.True(p.WaitFor(() => music.GetCurrent().title != "Ponderer", 10));
             Assert.Equal("Mid-century", music.GetCurrent().title);
             Assert.True(music.musicAudioSource.isPlaying);
 
             // The save holds Ponderer as the last track: the start plays the next one that isn't excluded.
-            p = Restart(game, "ann");
+            p = Restart(game, "ann", () => Gm.music.musicAudioSource.loop = true);
             Assert.Equal("Mid-century", Gm.music.GetCurrent().title);
             p.Do("click musicButton");
             Assert.True(p.WaitForMode<GameModeMusicControls>(5));

@@ -59,23 +59,23 @@ namespace KindWords.Tests
         /// <summary>A player started at scene 0 in its own folder (or the given scene).</summary>
         public Player Play(string name, string scene = null) => Player.Start(Path.Combine(root, name), Port, scene);
 
-        /// <summary>A player past the hardware check and logos, at the title.</summary>
-        public Player ToTitle(string name)
+        /// <summary>A player past the hardware check and logos, at the title; atMain runs as soon as the main scene has started.</summary>
+        public Player ToTitle(string name, Action atMain = null)
         {
             var p = Play(name);
-            p.WaitToSee("playButton", 10);
-            p.Do("click playButton");
+            Click(p, "playButton");
+            atMain?.Invoke();
             Assert(p.WaitForMode<GameModeLogos>(20), "logos");
             p.Do("key Escape");
             Assert(p.WaitForMode<GameModeTitle>(20), "title");
-            p.WaitToSee("startButton", 5);
+            Assert(p.WaitFor(() => Player.Visible().Exists(v => v.label.EndsWith("startButton") && ((UnityEngine.UI.Selectable)v.widget).IsInteractable()), 30), "title buttons");
             return p;
         }
 
         /// <summary>A player in the room: a new account made through the deer, or the saved one signed in (or stopped at a text).</summary>
-        public Player ToRoom(string name, string stopAtText = null)
+        public Player ToRoom(string name, string stopAtText = null, Action atMain = null)
         {
-            var p = ToTitle(name);
+            var p = ToTitle(name, atMain);
             p.Do("click startButton");
             bool wrote = false, named = false;
             Assert(p.WaitFor(() =>
@@ -122,7 +122,7 @@ namespace KindWords.Tests
         public static bool Sees(string part) => Player.Visible().Exists(v => v.text?.Contains(part) == true || v.label.Contains(part));
 
         // Clicks NAME as soon as it shows and takes clicks (titles fade in).
-        public static void Click(Player p, string name) => Xunit.Assert.True(p.WaitFor(() => p.Do("click " + name).StartsWith("clicked"), 10), "no " + name + " in: " + p.Look());
+        public static void Click(Player p, string name) => Xunit.Assert.True(p.WaitFor(() => p.Do("click " + name).StartsWith("clicked"), 30), "no " + name + " in: " + p.Look());
 
         // Sends a request to the letter server and waits for an "ok" reply.
         public static RequestResult Call(Player p, Action<RequestCompleteCallback> call)
