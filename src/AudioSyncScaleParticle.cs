@@ -34,11 +34,11 @@ public class AudioSyncScaleParticle : AudioSyncer
 		float _initial = _curr;
         float _timer = 0;
 
-		// Mathf.Lerp clamps its fraction, so once _timer reaches timeToBeat the size equals
-		// _target exactly and the loop ends.
+		// Once _timer reaches timeToBeat the size is set to _target itself, since a float lerp
+		// at full fraction can round off it, and the loop ends.
 		while (_curr != _target)
 		{
-			_curr = Mathf.Lerp(_initial, _target, _timer / timeToBeat);
+			_curr = _timer >= timeToBeat ? _target : Mathf.Lerp(_initial, _target, _timer / timeToBeat);
 			_timer += Time.deltaTime;
 			particlesMain.startSize = _curr;
 			particlesMain.startLifetime = 0.1f;

@@ -36,9 +36,10 @@ public class DOFControl : MonoBehaviour
         // Follows the graphics setting, so the tweens still run but show nothing when depth of
         // field is off.
         dofLayer.enabled.value = GameManager.instance.settings.graphics.dof;
-        // Example: a 5 second blend with a 2 second lead stays blurred for 3 seconds. Blends
-        // shorter than the lead get no hold.
-        stayBlurredDuration = Mathf.Max(0f, cameraControls.ActiveBlend.Duration - secondsRemainingInTransitionAtWhichToStartEaseOut);
+        // The ease-out starts when the lead remains of the blend. Example: a 5 second blend with
+        // a 2 second ease-in and a 2 second lead stays blurred for 1 second. Blends shorter than
+        // the ease-in and the lead get no hold.
+        stayBlurredDuration = Mathf.Max(0f, cameraControls.ActiveBlend.Duration - easeInDuration - secondsRemainingInTransitionAtWhichToStartEaseOut);
         iTween.ValueTo(gameObject, iTween.Hash(
             "from", dofLayer.focalLength.value,
             "to", maxFocalLength,

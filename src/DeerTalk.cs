@@ -63,7 +63,7 @@ public class DeerTalk : ModuleBase
         submitLetterButton.onClick.AddListener(SubmitLetterPressed);
 
         // Set the correct limit values
-        nameInputField.characterLimit = 36;
+        nameInputField.characterLimit = nameSizeLimit;
     }
 
     public void SetTextBox(TMP_Text tb)
@@ -239,9 +239,9 @@ public class DeerTalk : ModuleBase
                             break;
                         default:
                             textBox.text += line[i];
-                            // Random.Range with ints excludes the upper bound, so with this
-                            // argument the last clip in the array is never picked.
-                            letterSoundSource.PlayOneShot(letterSounds[UnityEngine.Random.Range(0, letterSounds.Length-1)], GameManager.instance.settings.audio.sfxVolume);
+                            // Random.Range with ints excludes the upper bound, so any clip in
+                            // the array can be picked.
+                            letterSoundSource.PlayOneShot(letterSounds[UnityEngine.Random.Range(0, letterSounds.Length)], GameManager.instance.settings.audio.sfxVolume);
                             yield return new WaitForSeconds(delay);
                             break;
                     }

@@ -118,12 +118,12 @@ public class GameModeOptions : GameModeBase
 
     public void CreateUI( List<string> settingsModuleNames )
     {
-        // Old widgets are destroyed, but the list keeps their references, so it grows with each
-        // rebuild.
+        // Old widgets are destroyed and the list is emptied before each rebuild.
         foreach(GameObject go in entries)
         {
             Destroy(go);
         }
+        entries.Clear();
 
         foreach(string tag in settingsModuleNames)
         {

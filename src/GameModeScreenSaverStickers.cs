@@ -27,7 +27,8 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
     public override void DoStart(DoStartCompleteDelegate onComplete)
     {
         gm.cam.unityCam.orthographic = false;
-        for (int p = 0; p < poolSize; p++)
+        // Tops the pool up to poolSize, so a later start adds no more sprites.
+        for (int p = stickerPool.Count + activeStickers.Count; p < poolSize; p++)
         {
             SpriteRenderer sr = Instantiate(stickerPrefab);
             sr.transform.parent = twinkleCam.transform;
@@ -50,8 +51,8 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
     {
         spawnClock += Time.deltaTime;
         // spawnRate is a period: with the default one sticker appears every 5 s, offset up to ±10
-        // units up and right.
-        if (spawnClock >= spawnRate)
+        // units up and right. A player with no stickers gets none.
+        if (spawnClock >= spawnRate && gm.torvilix.userStatus.stickers.Count > 0)
         {
             // Spawn another
             SpriteRenderer sr = stickerPool.Dequeue();

@@ -56,7 +56,7 @@ public class GameSettings : MonoBehaviour
         {
             if (m is T)
             {
-                return (T)System.Convert.ChangeType(m, typeof(T));
+                return (T)(object)m;
             }
         }
 

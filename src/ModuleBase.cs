@@ -75,8 +75,8 @@ public class ModuleManager : ModuleBase
         {
             if (m is T)
             {
-                // Convert the module to the requested type
-                return (T)Convert.ChangeType(m, typeof(T));
+                // Cast the module to the requested type
+                return (T)(object)m;
             }
         }
 

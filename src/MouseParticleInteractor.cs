@@ -40,7 +40,7 @@ public class MouseParticleInteractor : MonoBehaviour
     /// </summary>
     void OnParticleTrigger()
     {
-        int numInsideParticles = ps.GetTriggerParticles(ParticleSystemTriggerEventType.Enter, inside);
+        int numInsideParticles = ps.GetTriggerParticles(ParticleSystemTriggerEventType.Inside, inside);
         bool didClick = false;
 
         if (Input.GetMouseButtonDown(0))
@@ -66,6 +66,6 @@ public class MouseParticleInteractor : MonoBehaviour
         }
 
         //Now set particle data
-        ps.SetTriggerParticles(ParticleSystemTriggerEventType.Enter, inside);
+        ps.SetTriggerParticles(ParticleSystemTriggerEventType.Inside, inside);
     }
 }

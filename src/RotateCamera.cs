@@ -53,16 +53,15 @@ public class RotateCamera : MonoBehaviour
         }
         else if (!Input.GetMouseButton(0))
         {
-            _cameraOffset = _origPosition;
+            _cameraOffset = _origPosition - CameraOrbit.position;
             xAxis = 0;
             yAxis = 0;
             _pastEdge = false;
         }
         
         Vector3 newPos = CameraOrbit.position + _cameraOffset;       
-        // Vector3.Angle treats both positions as directions from the world origin; beyond 30
-        // degrees the edge state begins.
-        float tempAngle = Vector3.Angle(newPos, _origPosition);
+        // The angle is measured around the orbit point; beyond 30 degrees the edge state begins.
+        float tempAngle = Vector3.Angle(newPos - CameraOrbit.position, _origPosition - CameraOrbit.position);
 
         if (tempAngle > 30)
         {

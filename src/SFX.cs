@@ -45,11 +45,11 @@ public class SFX : MonoBehaviour
 
   void Start()
   {
-    // A missing key reads as 0, so on first launch both sfx and music start off.
-    sfxOn = PlayerPrefs.GetInt("SFX") > 0 ? true : false;
+    // A missing key reads as 1, so on first launch both sfx and music start on.
+    sfxOn = PlayerPrefs.GetInt("SFX", 1) > 0 ? true : false;
     SetSFX(sfxOn);
 
-    musicOn = PlayerPrefs.GetInt("Music") > 0 ? true : false;
+    musicOn = PlayerPrefs.GetInt("Music", 1) > 0 ? true : false;
     SetMusic(musicOn);
   }
 

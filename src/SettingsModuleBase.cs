@@ -232,14 +232,14 @@ public partial class SettingsModuleBase : MonoBehaviour
             {
                 if (p.Name == propertyName)
                 {
-                    // An invalid cast is swallowed by the catch. The loop then goes on and ends in
-                    // the Not found error, returning default(T).
+                    // An invalid cast is caught, logged as such, and returns default(T).
                     return (T)p.GetValue(this, null);
                 }
             }
             catch
             {
-
+                Debug.LogError($"Not a {typeof(T)}: {propertyName}");
+                return default(T);
             }
         }
 

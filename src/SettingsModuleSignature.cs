@@ -34,8 +34,6 @@ public class SettingsModuleSignature : SettingsModuleBase
             widget.input.characterLimit = 1;
     }
 
-    private string pendingSignature = "";
-
     /// <summary>
     /// Sends only when the value differs from the stored status and is exactly one character. Empty
     /// or longer values are never sent.
@@ -45,14 +43,14 @@ public class SettingsModuleSignature : SettingsModuleBase
         if (signature != GameManager.instance.torvilix.userStatus.signature)
             if (signature.Length == 1)
             {
-                // Kept so the callback stores the value that was sent, even if signature changes
-                // before the reply.
-                pendingSignature = signature;
-                GameManager.instance.torvilix.UpdateSignature(signature, OnSignatureUpdated);
+                // Handed to the callback so it stores the value that was sent, even if signature
+                // changes before the reply.
+                string pendingSignature = signature;
+                GameManager.instance.torvilix.UpdateSignature(signature, result => OnSignatureUpdated(result, pendingSignature));
             }
     }
 
-    private void OnSignatureUpdated(SoldeLia.RequestResult result)
+    private void OnSignatureUpdated(SoldeLia.RequestResult result, string pendingSignature)
     {
         // Any status other than "error" counts as success, and userStatus changes only then.
         if (result.status != "error")

@@ -100,8 +100,9 @@ public class Stringy : MonoBehaviour
     }
 
     /// <summary>
-    /// Breaks at an earlier space once the column limit is reached, and drops a space directly
-    /// after an inserted newline. A '\n' in the input restarts the column count.
+    /// Breaks at an earlier space once the column limit is reached (at the word's own space when
+    /// the line holds one longer word), and drops a space directly after an inserted newline. A
+    /// '\n' in the input restarts the column count.
     /// </summary>
     public static string Wrap(string s, int cols)
     {
@@ -121,7 +122,7 @@ public class Stringy : MonoBehaviour
             {
                 if (cols_left >= cols)
                 {
-                    if (cols_left == cols)
+                    if (cols_left == cols || bs < 0)
                         bs = cur;
 
                     if (bs > 0 && c == ' ')
@@ -129,14 +130,17 @@ public class Stringy : MonoBehaviour
                         wrapped   = wrapped.Insert(bs, "\n");
                         wrapped   = wrapped.Replace("\n ", "\n");
                           cols_left = cur - bs - 1;
-                          bs = cur;
+                          bs = bs == cur ? -1 : cur;
                       }
                 }
                 else
                     bs = cur;
             }
             if (c == '\n')
+            {
                 cols_left = 0;
+                bs = -1;
+            }
 
           
             cols_left += 1;

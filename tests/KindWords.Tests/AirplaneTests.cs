@@ -192,6 +192,13 @@ namespace KindWords.Tests
             p.Do("mouse");
             p.Do("click backButton");
             Assert.True(Gm.cam.unityCam.orthographic);
+
+            // With no stickers the saver spawns none, and a second start keeps the pool at its size.
+            Gm.torvilix.userStatus.stickers.Clear();
+            p.RunSeconds(0.5f);
+            p.Do("click stickersButton");
+            p.RunSeconds(5.1f);
+            Assert.Equal((saver.poolSize - 1, 1), (saver.stickerPool.Count, saver.activeStickers.Count));
         }
     }
 }

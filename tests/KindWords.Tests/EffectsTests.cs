@@ -39,6 +39,14 @@ namespace KindWords.Tests
             var beat = new List<ParticleSystem.Particle>();
             Get<ParticleSystem>("BeatParticles").GetTriggerParticles(ParticleSystemTriggerEventType.Inside, beat);
             Assert.Contains(beat, q => q.startLifetime == 3f && Mathf.Abs(q.startSize - 1f) < 0.1f);
+            // A beat whose lerp at full fraction rounds off beatScale still ends, and resting emission comes back.
+            var sync = Get<AudioSyncScaleParticle>("BeatParticles");
+            float size = beat[beat.Count - 1].startSize;
+            for (sync.beatScale = 0.1f; Mathf.Lerp(size, sync.beatScale, 1f) == sync.beatScale; sync.beatScale += 0.001f) { }
+            sync.OnBeat();
+            p.Do("wait 3.5");
+            Get<ParticleSystem>("BeatParticles").GetTriggerParticles(ParticleSystemTriggerEventType.Inside, beat);
+            Assert.Contains(beat, q => q.startLifetime == 3f);
 
             var deer = gm.roomDisplay.currentRoom.deer;
             var idle = deer.GetComponent<IdleDecider>();
@@ -46,7 +54,8 @@ namespace KindWords.Tests
             Assert.Equal(idle.guess == 7, deer.GetBool("Idle_3"));
 
             Assert.Equal(30, Obj("SFX").GetComponentsInChildren<AudioSource>().Length);
-            Assert.Equal(0, PlayerPrefs.GetInt("SFX", -1));
+            Assert.Equal(1, PlayerPrefs.GetInt("SFX", -1));
+            Assert.Equal(1, PlayerPrefs.GetInt("Music", -1));
 
             var start = gm.cam.room.transform.position;
             p.Do("drag 200 0");
@@ -116,6 +125,13 @@ namespace KindWords.Tests
             Assert.NotNull(gm.cam.brain.ActiveBlend);
             Assert.True(p.WaitFor(() => (most = Mathf.Max(most, Dof().focalLength.value)) > 0f && gm.cam.brain.ActiveBlend == null, 5));
             Assert.True(most < min + 0.01f);
+
+            // A longer blend eases out before its end, where the layer is switched off.
+            gm.cam.brain.m_DefaultBlend = new Cinemachine.CinemachineBlendDefinition(6f);
+            p.Do("click decorateButton");
+            Assert.True(p.WaitFor(() => Dof().focalLength.value > min + 1f, 5));
+            Assert.True(p.WaitFor(() => gm.cam.brain.ActiveBlend == null, 10));
+            Assert.True(Dof().focalLength.value < min + 1f);
         }
 
         [Fact]
@@ -146,6 +162,14 @@ namespace KindWords.Tests
             float far = Vector3.Angle(start, cam.position);
             Assert.InRange(small, 5f, 20f);
             Assert.InRange(far, small + 5f, 33f);
+            p.Do("wait 3");
+            Assert.True(Vector3.Distance(start, cam.position) < 0.01f);
+
+            // Away from the world origin the orbit point is still what the camera turns around and comes back from.
+            var orbit = Get<RotateCamera>("RotateCamera").CameraOrbit;
+            orbit.position = new Vector3(0f, 0f, 3f);
+            p.Do("drag 2000 0");
+            Assert.InRange(Vector3.Angle(start - orbit.position, cam.position - orbit.position), 25f, 33f);
             p.Do("wait 3");
             Assert.True(Vector3.Distance(start, cam.position) < 0.01f);
         }
@@ -183,7 +207,7 @@ namespace KindWords.Tests
             using var game = new TestGame();
             var p = game.ToTitle("gil");
             Assert.True(Obj("Glitter").activeSelf);
-            Assert.False(Get<SFX>("SFX").sfxOn);
+            Assert.True(Get<SFX>("SFX").sfxOn);
             p.Do("click optionsButton");
             p.Do("click Background Glitter");
             p.Do("click backButton");
@@ -191,7 +215,7 @@ namespace KindWords.Tests
 
             game.Play("gil", Scenes.Main);
             Assert.False(Obj("Glitter").activeSelf);
-            Assert.False(Get<SFX>("SFX").sfxOn);
+            Assert.True(Get<SFX>("SFX").sfxOn);
         }
 
         // ---- J25: the network check scene ----

@@ -300,6 +300,10 @@ namespace KindWords.Tests
         {
             Assert.Equal("one two\nthree four\nfive", Stringy.Wrap("one two three four five", 10));
             Assert.Equal("aaaa bbbb\ncc dd", Stringy.Wrap("aaaa bbbb\ncc dd", 10));
+            // A word longer than the column gets a line of its own, once, and the words after it wrap.
+            Assert.Equal("abcdefghijklmno\npq rs tu\nvv", Stringy.Wrap("abcdefghijklmno pq rs tu vv", 10));
+            Assert.Equal("aaaaaaaaaa\nabcdefghijklmnop\nqq", Stringy.Wrap("aaaaaaaaaa abcdefghijklmnop qq", 10));
+            Assert.Equal("hello\nabcdefghijklmno\npq", Stringy.Wrap("hello\nabcdefghijklmno pq", 10));
             Assert.Null(Stringy.Wrap(null, 10));
         }
     }
