@@ -28,9 +28,9 @@ namespace SoldeLia
 
 		public override bool Equals(object obj)
 		{
-			// Equality uses responseguid only; a non-LetterResponse argument throws instead of
-			// returning false.
-			return (obj as LetterResponse).responseguid == responseguid;
+			// Equality uses responseguid only; null or a non-LetterResponse argument is not equal.
+			LetterResponse other = obj as LetterResponse;
+			return other != null && other.responseguid == responseguid;
 		}
 
 		public override int GetHashCode()

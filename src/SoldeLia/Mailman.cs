@@ -417,13 +417,12 @@ namespace SoldeLia
 			// Transport and HTTP failures both count as errors and go into recovery.
 			if (www.isNetworkError || www.isHttpError)
 			{
-				// requestResult.errorMessage is still null at this point, so form.response is null
-				// after an error.
-				form.response = requestResult.errorMessage;
 				log.Record ("WWW action", form.action + "\n" + form.ToString());
 				log.Record ("WWW error", www.error);
 				requestResult.status = "error";
 				requestResult.errorMessage = www.error;
+				// Set after the error message, so form.response holds the error text.
+				form.response = requestResult.errorMessage;
 				form.result = requestResult;
 				log.PrintAll ();
 			}
@@ -467,9 +466,10 @@ namespace SoldeLia
 						requestResult.errorMessage = "Could not understand webserver reply";
 						log.PrintAll();
 					}
-					// Saved so that recovery can hand the last failure to the invoker.
-					form.result = requestResult;
 				}
+				// Saved so that recovery can hand the last failure to the invoker, an empty reply
+				// included.
+				form.result = requestResult;
 			}
 
 			if (requestResult.status == "error")

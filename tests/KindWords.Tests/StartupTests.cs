@@ -190,8 +190,10 @@ namespace KindWords.Tests
             Assert.False(string.IsNullOrEmpty(save.secret));
         }
 
-        [Fact]
-        public void J4_ServerDownAtCreateUserAsksForTheNameAgain_ServerBackCreatesIt()
+        [Theory]
+        [InlineData(false, "Cannot connect to destination host")]
+        [InlineData(true, "Empty server reply")]
+        public void J4_ServerDownAtCreateUserAsksForTheNameAgain_ServerBackCreatesIt(bool emptyReplies, string told)
         {
             using var game = new TestGame();
             var p = game.ToTitle("bo");
@@ -201,14 +203,17 @@ namespace KindWords.Tests
             Click(p, "submitLetterButton");
             Talk(p, () => Focused("nameInputField"));
             game.server.Stop();
+            // Down, or answering every call with an empty body.
+            var blank = emptyReplies ? Serve("http://127.0.0.1:" + game.Port + "/", r => { }) : null;
             p.Do("type Bo");
             p.Do("key Return");
             EngineHost.focused = null;
             var said = Talk(p, () => Focused("nameInputField"), 60);
-            Assert.Contains("I heard the postmaster yell something about <color=#222299>\"Cannot connect to destination host\"</color>", said);
+            Assert.Contains("I heard the postmaster yell something about <color=#222299>\"" + told + "\"</color>", said);
             Assert.Equal("Let's try that again! What did you say your name was?", said.Last());
             Assert.Equal("", JsonUtility.FromJson<SaveState>(File.ReadAllText(Path.Combine(DataFolder(game, "bo"), "kindwords.json"))).userGUID);
 
+            blank?.Close();
             game.server.Start();
             p.Do("key Return");
             said = Talk(p, () => Player.Mode is GameModeRoom, 60);
