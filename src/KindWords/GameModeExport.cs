@@ -23,7 +23,13 @@ namespace KindWords{
 		bool allRequestsFetched;
 		bool allRepliesFetched;
 		bool fetching;
+		// Set by a failed fetch: the routine stops, and AfterError leaves the export.
+		bool failed;
 		public override void GainFocus(){
+			// Focus comes back from the error mode after a failed fetch; AfterError then leaves.
+			if(failed){
+				return;
+			}
 			// always reset
 			allRequestsFetched = false;
 			requests = new List<SoldeLia.LetterRequest>();
@@ -48,6 +54,9 @@ namespace KindWords{
 				while(fetching){
 					yield return null;
 				}
+				if(failed){
+					yield break;
+				}
 				
 				emergencyBreak++;
 				if(emergencyBreak > 10){
@@ -60,13 +69,15 @@ namespace KindWords{
 				// list.
 				replyOffset = 0;
 				allRepliesFetched = false;
-				// This loop has no cap, so an error response, which leaves allRepliesFetched
-				// false, makes it request the same offset again.
+				// This loop has no cap; an error response ends the routine.
 				while(!allRepliesFetched){
 					fetching = true;
 					gm.torvilix.GetResponseSet(request.requestguid, replyOffset, OnMailmanDoneLoadingResponseSet);
 					while(fetching){
 						yield return null;
+					}
+					if(failed){
+						yield break;
 					}
 				}
 			}
@@ -91,6 +102,7 @@ namespace KindWords{
 				}
 				requestOffset += result.body.requests.Count;
 			}else{
+				failed = true;
 				gm.error.Run(new string[]{"Oh no! Something went wrong!", result.errorMessage}, AfterError);
 			}
 			
@@ -107,6 +119,7 @@ namespace KindWords{
 				}
 				replyOffset += result.body.responses.Count;
 			}else{
+				failed = true;
 				gm.error.Run(new string[]{"Oh no! Something went wrong!", result.errorMessage}, AfterError);
 			}
 			fetching = false;
@@ -188,7 +201,8 @@ namespace KindWords{
 		}
 		
 		public void AfterError(){
-			
+			failed = false;
+			gm.modes.Pop();
 		}
 		/// <summary>
 		/// Opens a path in the macOS Finder through the open command. A folder opens to show its

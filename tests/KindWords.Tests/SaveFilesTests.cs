@@ -106,6 +106,25 @@ namespace KindWords.Tests
         }
 
         [Fact]
+        public void ExportThatFailsForTheRepliesTellsItOnceAndGoesBackToTheRoom()
+        {
+            using var game = new TestGame();
+            var p = game.ToRoom("p1");
+            Call(p, done => Player.Game.torvilix.CreateRequest("A request", done));
+            Assert.True(p.WaitToSee("moreButton", 5));
+            p.Do("click moreButton");
+            p.Do("click exportButton");
+            p.Do("click affirmativeButton");
+            Assert.True(p.WaitFor(() => Player.Game.modes.Get<GameModeExport>().requests?.Count == 1, 10));
+            game.server.Stop();
+            Assert.True(p.WaitFor(() => { if (Sees("advanceButton")) p.Do("click advanceButton"); return Player.Mode is GameModeRoom; }, 30), p.Look());
+            p.RunSeconds(1);
+            Assert.IsType<GameModeRoom>(Player.Mode);
+            Assert.Single(game.Log, l => l.Contains("Oh no! Something went wrong!"));
+            Assert.False(File.Exists(Path.Combine(Data, "Export", "KindWords.html")));
+        }
+
+        [Fact]
         public void CreditsOpenTheLinksAndGoBack()
         {
             using var game = new TestGame();
