@@ -190,9 +190,9 @@ namespace KindWords
                     break;
                 }
             }
-            // When nothing else is playable, startTrack repeats if it is itself playable.
-            // startTrack must not be null here.
-            if (!foundATrack)
+            // When nothing else is playable, startTrack repeats if it is itself playable; a null
+            // startTrack leaves tracks[0].
+            if (!foundATrack && startTrack != null)
             {
                 if (!startTrack.skip && !startTrack.locked)
                 {

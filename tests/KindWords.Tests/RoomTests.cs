@@ -101,9 +101,14 @@ namespace KindWords.Tests
             p.RunFrames(30);
             Assert.False(music.musicAudioSource.isPlaying);
 
-            // At the next start the excluded track stays silent.
+            // At the next start the excluded track stays silent, also when the last track saved is no longer listed.
             Restart(game, "ann").RunFrames(30);
             Assert.False(Gm.music.musicAudioSource.isPlaying);
+            Gm.saves.SetLastTrack("Music/Gone");
+            Gm.saves.WriteToDisk();
+            Restart(game, "ann").RunFrames(30);
+            Assert.False(Gm.music.musicAudioSource.isPlaying);
+            Assert.False(game.Logged("NullReferenceException"));
         }
 
         [Fact]
