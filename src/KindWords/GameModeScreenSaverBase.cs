@@ -145,6 +145,9 @@ namespace KindWords
 
         public void OnReport()
         {
+            // Before any airplane has been shown there is nothing to report.
+            if (currentAirplane == null)
+                return;
             gm.modes.Get<GameModeReport>().SetAirplaneGUID(currentAirplane.contentguid);
             gm.modes.Push<GameModeReport>();
         }

@@ -142,6 +142,8 @@ namespace KindWords.Tests
             Assert.False(Sees("backButton"));
             p.Do("mouse");
             Assert.True(Sees("backButton"));
+            p.Do("click reportButton");   // no airplane shown yet: nothing to report
+            Assert.False(game.Logged("NullReferenceException"));
             p.Do("slide secondsToViewAirplaneSlider 20");
             p.Do("slide secondsToBetweenAirplanesSlider 7");
             p.Do("slide fontSizeSlider 100");
