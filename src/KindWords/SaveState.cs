@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace KindWords
 {
@@ -23,8 +24,7 @@ namespace KindWords
 		public List<string> musicTracksToSkip = new List<string>();
 
 		/// <summary>
-		/// List contents are not compared, only their lengths, so flags ["a"] and ["b"] count as
-		/// equal; chosenName, group and lastMusicTrackResource are not compared at all.
+		/// Every field is compared, and the lists entry by entry in order.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -34,15 +34,18 @@ namespace KindWords
 			if (other.userGUID != this.userGUID) return false;
 			if (other.secret != this.secret) return false;
 			if (other.roomID != this.roomID) return false;
+			if (other.chosenName != this.chosenName) return false;
+			if (other.group != this.group) return false;
+			if (other.lastMusicTrackResource != this.lastMusicTrackResource) return false;
 			if (other.lastMusicUnlockedDay != this.lastMusicUnlockedDay) return false;
 			if (other.saveVersion != this.saveVersion) return false;
 			if (other.lettersSent != this.lettersSent) return false;
 			if (other.airplaneListHead != this.airplaneListHead) return false;
 			if (other.airplaneListTail != this.airplaneListTail) return false;
-			if (flags.Count != other.flags.Count) return false;
-			if (unlockedMusicTracks.Count != other.unlockedMusicTracks.Count) return false;
-			if (displayedRoomObjects.Count != other.displayedRoomObjects.Count) return false;
-			if (musicTracksToSkip.Count != other.musicTracksToSkip.Count) return false;
+			if (!flags.SequenceEqual(other.flags)) return false;
+			if (!unlockedMusicTracks.SequenceEqual(other.unlockedMusicTracks)) return false;
+			if (!displayedRoomObjects.SequenceEqual(other.displayedRoomObjects)) return false;
+			if (!musicTracksToSkip.SequenceEqual(other.musicTracksToSkip)) return false;
 
 			return true;
 		}

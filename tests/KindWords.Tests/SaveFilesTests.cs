@@ -62,6 +62,27 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = ToSaveFiles(game, "p1");
+            // The file in use as the live state, then with another name, then with another flag in a list as long.
+            var live = Player.Game.saves.Get();
+            (live.userGUID, live.secret) = (Other, "s");   // as a signed-in save holds them (a file holds no null)
+            live.flags.Add("a");
+            Player.Game.music.musicAudioSource.loop = true;   // the placeholder track holds, so the last track stays
+            void Write(Action<SaveState> change)
+            {
+                var s = JsonUtility.FromJson<SaveState>(JsonUtility.ToJson(live));
+                change(s);
+                File.WriteAllText(Path.Combine(Data, "kindwords.json"), JsonUtility.ToJson(s));
+                p.RunSeconds(3.1f);
+            }
+            Write(s => { });
+            Assert.True(Sees("In use") && !Sees("modified"));
+            Write(s => s.chosenName = "Other");
+            Assert.True(Sees("In use, modified since loaded"));
+            Write(s => { });
+            Assert.False(Sees("modified"));
+            Write(s => s.flags[0] = "b");
+            Assert.True(Sees("In use, modified since loaded"));
+            (live.userGUID, live.secret) = (null, null);
             File.WriteAllText(Path.Combine(Data, "kindwords.json"), SaveJson(Other, 5));
             p.RunSeconds(3.1f);
             Assert.True(Sees("In use, modified since loaded"));
