@@ -41,12 +41,15 @@ namespace KindWords
         }
 
         /// <summary>
-        /// The group becomes interactive right after the delay, before it is visible. With
-        /// fadeInTime 0.2 the alpha climbs about 5 per second, so roughly 0.2 seconds from 0 to 1.
+        /// The group becomes interactive right after the delay, before it is visible, unless an Out
+        /// has taken it during the delay. With fadeInTime 0.2 the alpha climbs about 5 per second,
+        /// so roughly 0.2 seconds from 0 to 1.
         /// </summary>
         IEnumerator FadeInGroupRoutine(CanvasGroup cg, float delay = 0f)
         {
             yield return new WaitForSeconds(delay);
+            if (!fadingIn.Contains(cg))
+                yield break;
 
             cg.gameObject.SetActive(true);
             cg.interactable = true;

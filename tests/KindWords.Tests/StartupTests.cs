@@ -160,6 +160,12 @@ namespace KindWords.Tests
             var said = Talk(p, () => Player.Mode is GameModeTitle);
             Assert.Equal(new[] { "Hi there! Thanks for trying this early version.",
                 "Some things may be a little rough. If anything breaks, please tell us through Help.", "Be kind, and have fun!" }, said);
+            // A fade-in on a delay that a fade-out overtakes leaves the group hidden and not taking clicks.
+            var group = new GameObject("group").AddComponent<CanvasGroup>();
+            Player.Game.canvasGroupFader.In(group, 1f);
+            Player.Game.canvasGroupFader.Out(group);
+            p.RunSeconds(1.5f);
+            Assert.False(group.interactable || group.blocksRaycasts);
             Click(p, "quitButton");
             Assert.True(EngineHost.quitRequested);
         }
