@@ -47,7 +47,7 @@ namespace KindWords
 
         public override void Awake()
         {
-            string txt = Resources.Load<TextAsset>("Stickers" + System.IO.Path.DirectorySeparatorChar + "stickers").text;
+            string txt = Resources.Load<TextAsset>("Stickers/stickers").text;
             stickers = JsonUtility.FromJson<Stickers>(txt);
             foreach (StickerMeta r in this.stickers.stickers)
             {
