@@ -216,6 +216,7 @@ namespace KindWords
                 thanks.gameObject.SetActive( false );
                 nextLetter.gameObject.SetActive( false );
                 previousLetter.gameObject.SetActive( false );
+                retireResponseButton.SetActive( false );
             }
         }
 

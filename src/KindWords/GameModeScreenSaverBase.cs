@@ -206,10 +206,11 @@ namespace KindWords
             {
 
                 // Turning display off hides any shown message, then holds; HideCurrent's INBETWEEN
-                // is overwritten at once.
+                // is overwritten at once. A pending fetch (it holds on arrival) or an error stays.
                 if (state == STATES.SHOWING)
                     HideCurrent();
-                state = STATES.HOLDING_AIRPLANES;
+                if (state != STATES.LOADING && state != STATES.ERROR)
+                    state = STATES.HOLDING_AIRPLANES;
             }
         }
 
@@ -343,13 +344,13 @@ namespace KindWords
             controlsCanvasGroup.interactable = false;
             controlsCanvasGroup.blocksRaycasts = false;
 
-            // The font slider listener is not removed here and stays attached across later starts.
             reportButton.onClick.RemoveAllListeners();
             backButton.onClick.RemoveAllListeners();
             showAirplanesToggle.onValueChanged.RemoveAllListeners();
             secondsToViewAirplaneSlider.onValueChanged.RemoveAllListeners();
             secondsToBetweenAirplanesSlider.onValueChanged.RemoveAllListeners();
             interruptForNotificationsToggle.onValueChanged.RemoveAllListeners();
+            fontSizeSlider.onValueChanged.RemoveAllListeners();
 
             base.DoExit(onExitComplete);
         }

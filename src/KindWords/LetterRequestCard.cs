@@ -20,6 +20,7 @@ namespace KindWords
             if (request == null)
             {
                 canvasGroup.alpha = 0f;
+                this.request = null;
                 return;
             }
 
