@@ -145,6 +145,9 @@ namespace KindWords
 
         public void OnReport()
         {
+            // Before any airplane has been shown there is nothing to report.
+            if (currentAirplane == null)
+                return;
             gm.modes.Get<GameModeReport>().SetAirplaneGUID(currentAirplane.contentguid);
             gm.modes.Push<GameModeReport>();
         }
@@ -203,10 +206,11 @@ namespace KindWords
             {
 
                 // Turning display off hides any shown message, then holds; HideCurrent's INBETWEEN
-                // is overwritten at once.
+                // is overwritten at once. A pending fetch (it holds on arrival) or an error stays.
                 if (state == STATES.SHOWING)
                     HideCurrent();
-                state = STATES.HOLDING_AIRPLANES;
+                if (state != STATES.LOADING && state != STATES.ERROR)
+                    state = STATES.HOLDING_AIRPLANES;
             }
         }
 
@@ -340,13 +344,13 @@ namespace KindWords
             controlsCanvasGroup.interactable = false;
             controlsCanvasGroup.blocksRaycasts = false;
 
-            // The font slider listener is not removed here and stays attached across later starts.
             reportButton.onClick.RemoveAllListeners();
             backButton.onClick.RemoveAllListeners();
             showAirplanesToggle.onValueChanged.RemoveAllListeners();
             secondsToViewAirplaneSlider.onValueChanged.RemoveAllListeners();
             secondsToBetweenAirplanesSlider.onValueChanged.RemoveAllListeners();
             interruptForNotificationsToggle.onValueChanged.RemoveAllListeners();
+            fontSizeSlider.onValueChanged.RemoveAllListeners();
 
             base.DoExit(onExitComplete);
         }
