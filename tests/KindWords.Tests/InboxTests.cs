@@ -193,6 +193,7 @@ namespace KindWords.Tests
             Click(p, "inboxButton");
             See(p, "From: ");
             Click(p, "openButton");
+            Assert.True(p.WaitToSee("thanks", 10));   // the open's reply is in before the retire
             Call(p, cb => Mail.RetireResponse(rsp, cb));
             Click(p, "thanks");
             Click(p, "Bedroom.plant");
