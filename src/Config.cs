@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Carries no state or behaviour; attaching it changes nothing.
-/// </summary>
 public class Config : MonoBehaviour
 {
     // Start is called before the first frame update

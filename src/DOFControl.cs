@@ -27,7 +27,7 @@ public class DOFControl : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // If the profile has no DepthOfField, dofLayer stays null and the next line throws.
+        // The profile must hold a DepthOfField layer.
         postProcProf.profile.TryGetSettings(out dofLayer);
         dofLayer.focalLength.value = minFocalLength;
     }

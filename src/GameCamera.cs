@@ -29,8 +29,7 @@ public class GameCamera : ModuleBase
     private List<CinemachineVirtualCamera> cams = new List<CinemachineVirtualCamera>();
 
     /// <summary>
-    /// Every field must be assigned in the inspector; a null entry would be skipped by SwitchCam's
-    /// comparison but stays in the list.
+    /// Every camera field must be assigned in the inspector.
     /// </summary>
     public override void Awake()
     {

@@ -65,7 +65,6 @@ public class GameModeBase : MonoBehaviour
     public virtual void GainFocus()
     {
         gm = GameManager.instance;
-        // Both states are set in the same call, so INITIALIZING is never observable from outside.
         runState = RUN_STATES.INITIALIZING;
         runState = RUN_STATES.RUNNING;
 
@@ -86,8 +85,7 @@ public class GameModeBase : MonoBehaviour
         {
             gm.canvasGroupFader.Out(topCanvasGroup, 0f);
         }
-        // Set EXITING then NONE at once; the stack-popping coroutines wait for NONE, so they pass
-        // immediately for this base class.
+        // Nothing to animate out here, so the mode is done at once; GameModeManager waits for NONE.
         runState = RUN_STATES.EXITING;
         runState = RUN_STATES.NONE;
 

@@ -12,8 +12,7 @@ public class GameModeCredits : GameModeBase
     {
         canvas.SetActive(true);
 
-        // Listeners are added on every focus and removed in DoExit; removing that pairing would
-        // fire handlers multiple times.
+        // Listeners are added on every focus, so DoExit removes them again.
         backButton.onClick.AddListener(OnBack);
         twitterButton.onClick.AddListener(OnTwitter);
         discordButton.onClick.AddListener(OnDiscord);
@@ -23,7 +22,7 @@ public class GameModeCredits : GameModeBase
         backButton.Select();
         backButton.OnSelect(null);
 
-        // The demo hides the social links; they are never reactivated here.
+        // The demo hides the social links.
         if(gm.demo.isActive)
         {
             twitterButton.gameObject.SetActive(false);
