@@ -41,8 +41,7 @@ public class BackgroundTextureChanger : MonoBehaviour
     {
         isActive = true;
         yield return new WaitForSeconds(bufferTime);
-        // Starting from 0, the first swap shows textures[1]. With three sprites the order is 1, 2,
-        // 0. An empty list makes textures[0] throw.
+        // Step to the next sprite, back to the first after the last.
         if (currentTexture < textures.Count - 1)
         {
             currentTexture++;

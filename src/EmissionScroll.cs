@@ -12,7 +12,7 @@ public class EmissionScroll : MonoBehaviour
 
     void Update()
     {
-        // Offset grows 0.002 per frame from 1 to 10, then resets: 4500 frames per cycle.
+        // The offset grows from 1 to 10 by scrollSpeed each frame, then starts over.
         if(offset < 10f)
         {
             offset = offset + scrollSpeed;
