@@ -30,7 +30,6 @@ public class BackgroundTextureChanger : MonoBehaviour
                 StartCoroutine(ChangeTexture());
 
             }
-        Sprite temp = thisImage.sprite;
         
         // Reassigned every frame, so any other change to the renderer's sprite lasts one frame.
         thisImage.sprite = thisTexture;
