@@ -17,7 +17,7 @@ public class AudioSyncScaleParticle : AudioSyncer
 	public float particleSetLifetimeDownbeat = 3f;
 	public int particleEmitSize = 800;
 	public ParticleSystem particles;
-	ParticleSystem.EmitParams particlesMain;
+	ParticleSystem.EmitParams emitParams;
 	ParticleSystem.EmissionModule particlesEmission;
 	ParticleSystem.Burst origBurst;
 
@@ -30,7 +30,7 @@ public class AudioSyncScaleParticle : AudioSyncer
     private IEnumerator MoveToSize(float _target)
     {
 		
-		float _curr = particlesMain.startSize;
+		float _curr = emitParams.startSize;
 		float _initial = _curr;
         float _timer = 0;
 
@@ -40,11 +40,11 @@ public class AudioSyncScaleParticle : AudioSyncer
 		{
 			_curr = _timer >= timeToBeat ? _target : Mathf.Lerp(_initial, _target, _timer / timeToBeat);
 			_timer += Time.deltaTime;
-			particlesMain.startSize = _curr;
-			particlesMain.startLifetime = 0.1f;
-			ParticleSystem.EmissionModule _burst = particles.emission;
-			_burst.enabled = true;
-			_burst.SetBurst(0, new ParticleSystem.Burst(0f, particleBurstSize));
+			emitParams.startSize = _curr;
+			emitParams.startLifetime = 0.1f;
+			ParticleSystem.EmissionModule _emission = particles.emission;
+			_emission.enabled = true;
+			_emission.SetBurst(0, new ParticleSystem.Burst(0f, particleBurstSize));
 			yield return null;
 		}
 		m_isBeat = false;
@@ -56,9 +56,9 @@ public class AudioSyncScaleParticle : AudioSyncer
 
 		// Resting emission pauses until MoveToSize clears m_isBeat.
 		if (m_isBeat) return;
-		particlesMain.startSize = Mathf.Lerp (particlesMain.startSize, restScale, restSmoothTime * Time.deltaTime);
-		particlesMain.startLifetime = particleSetLifetimeDownbeat;
-		particles.Emit (particlesMain, particleEmitSize);
+		emitParams.startSize = Mathf.Lerp (emitParams.startSize, restScale, restSmoothTime * Time.deltaTime);
+		emitParams.startLifetime = particleSetLifetimeDownbeat;
+		particles.Emit (emitParams, particleEmitSize);
 		particles.emission.SetBurst(0, origBurst);
 	}
 
