@@ -41,7 +41,7 @@ public class AudioSyncScaleParticle : AudioSyncer
 			_curr = _timer >= timeToBeat ? _target : Mathf.Lerp(_initial, _target, _timer / timeToBeat);
 			_timer += Time.deltaTime;
 			emitParams.startSize = _curr;
-			emitParams.startLifetime = 0.1f;
+			emitParams.startLifetime = particleSetLifetimeUpbeat;
 			ParticleSystem.EmissionModule _emission = particles.emission;
 			_emission.enabled = true;
 			_emission.SetBurst(0, new ParticleSystem.Burst(0f, particleBurstSize));
