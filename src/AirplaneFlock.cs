@@ -50,8 +50,7 @@ public class AirplaneFlock : ModuleBase
 
     }
     /// <summary>
-    /// On error the old list is kept; on success the list is replaced outright, so viewed flags on
-    /// earlier entries are lost.
+    /// On success the fetched list replaces ours, viewed flags and all; on error ours stays.
     /// </summary>
     private void OnMailmanDone(SoldeLia.RequestResult result)
     {
