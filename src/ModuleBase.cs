@@ -117,8 +117,7 @@ public class ModuleManager : ModuleBase
 
         foreach (ModuleBase m in modules)
         {
-            // Disabled modules are skipped here too, despite the base summary saying every module
-            // is initialised.
+            // Only enabled modules are woken here.
             if (m.enabled)
                 m.Awake();
         }
