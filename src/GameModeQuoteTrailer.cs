@@ -46,7 +46,6 @@ public class GameModeQuoteTrailer : MonoBehaviour
     IEnumerator ShowQuotesRoutine()
     {
         quotePrefab.SetActive(false);
-        // Waits five 20-second intervals, 100 seconds in total, with the quote prefab hidden.
         for (int i = 0; i < 5; i++)
         {
             yield return new WaitForSeconds(20);

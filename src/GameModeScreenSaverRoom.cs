@@ -98,8 +98,8 @@ public class GameModeScreenSaverRoom : GameModeScreenSaverBase
     }
 
     /// <summary>
-    /// With the defaults the object is clicked 3 s after its camera cut and again at 3 + 24 = 27 s,
-    /// 3 s before the next cut.
+    /// Clicks the object animateObjectDelay seconds after its camera cut and again the same time
+    /// before the next cut.
     /// </summary>
     IEnumerator DelayedClickOnObject(RoomObject ro)
     {

@@ -50,8 +50,7 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
     public override void DoUpdate()
     {
         spawnClock += Time.deltaTime;
-        // spawnRate is a period: with the default one sticker appears every 5 s, offset up to ±10
-        // units up and right. A player with no stickers gets none.
+        // spawnRate is the seconds between stickers. A player with no stickers gets none.
         if (spawnClock >= spawnRate && gm.torvilix.userStatus.stickers.Count > 0)
         {
             // Spawn another
@@ -67,9 +66,7 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
             activeStickers.Enqueue(sr);
             spawnClock = 0;
 
-            // Pool plus active totals poolSize and active is at most poolSize - 1 after this
-            // check, so the next Dequeue finds a sprite. At defaults a sticker lives 49 × 5 = 245
-            // s.
+            // The oldest sticker goes back to the pool, so the next Dequeue always finds a sprite.
             if (activeStickers.Count == poolSize)
             {
                 SpriteRenderer sr2 = activeStickers.Dequeue();
@@ -85,8 +82,7 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
             if (sr.color.a < 1)
             {
                 Color c = sr.color;
-                // Alpha rises by fadeInSpeed per second; at 1 a sticker is fully opaque after
-                // about 1 s.
+                // Alpha rises by fadeInSpeed per second.
                 c.a += Mathf.Min(Time.deltaTime * fadeInSpeed, 1);
                 sr.color = c;
             }

@@ -58,8 +58,7 @@ public class HardwareInspector : MonoBehaviour
         {
             message += "Your graphics card does not support shader model 4.0.\n    Current shader level: " + SystemInfo.graphicsShaderLevel+"\n\n";
         }
-        // SystemInfo reports both memory sizes in megabytes, so the defaults are 1024 MB video and
-        // 3072 MB system memory.
+        // SystemInfo reports both memory sizes in megabytes.
         if (SystemInfo.graphicsMemorySize < graphicsMemorySizeMin)
         {
             message += "Your graphics card has less than the recommended RAM.\n    Yours: " + SystemInfo.graphicsMemorySize + "\n    Recommended: "+ graphicsMemorySizeMin + "\n\n";
@@ -95,8 +94,7 @@ public class HardwareInspector : MonoBehaviour
     {
         // Forced every frame so the cursor stays visible on this screen.
         Cursor.visible = true;
-        // Setting again reruns the checks. A rerun can show the panel but never hides it or loads
-        // the scene.
+        // Setting again reruns the checks.
         if (again)
         {
             again = false;

@@ -37,8 +37,7 @@ public class LimitedInput
             }
         }
         lastValidText = inputField.text;
-        // Example: with a limit of 7, the counter appears from 3 lines onward, since 7 minus 3 is
-        // 4.
+        // The counter shows once warnLines or fewer lines are left.
         if (lineLimit - inputField.textComponent.textInfo.lineCount <= warnLines)
         {
             limitText.text = inputField.textComponent.textInfo.lineCount.ToString() + "/" + lineLimit.ToString() + " lines used";

@@ -35,8 +35,7 @@ public class LocalSaveWidget : MonoBehaviour
 
                 lettersText.text = "Letters sent: " + saveStateMeta.saveState.lettersSent.ToString();
                 bool inUse = saveStateMeta.file == GameManager.instance.saves.FullPathAndFileName();
-                // Compared with != against the live state from saves.Get(); the in-use row shows
-                // either the in-use or the modified message.
+                // The in-use save counts as modified once the live state differs from the file.
                 bool modified = GameManager.instance.saves.Get() != saveStateMeta.saveState;
                 inUseMessage.SetActive(inUse && !modified);
                 modifiedMessage.SetActive(inUse && modified);

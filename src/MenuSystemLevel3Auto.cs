@@ -7,9 +7,6 @@ using KindWords;
 using static GameSettings;
 using static SettingsModuleAudio;
 
-/// <summary>
-/// Empty class with no members.
-/// </summary>
 public class MenuSystemLevel3Auto : MonoBehaviour
 {
 }

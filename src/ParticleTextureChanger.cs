@@ -38,8 +38,7 @@ public class ParticleTextureChanger : MonoBehaviour
 
         yield return new WaitForSeconds(bufferTime);
 
-        // Wraps around to index 0 after the last texture. For a list of 3, the index runs 1, 2, 0,
-        // 1 and so on.
+        // Wraps around to index 0 after the last texture.
         if (currentTexture < textures.Count - 1)
         {
             currentTexture++;

@@ -30,8 +30,7 @@ public class PlayerAnimationStates : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears every progress flag, returning to the starting state in bed. Begin is false in every
-    /// method.
+    /// Clears every progress flag, returning to the starting state in bed.
     /// </summary>
     public void AnimInBed()
     {
