@@ -69,9 +69,9 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
             // The oldest sticker goes back to the pool, so the next Dequeue always finds a sprite.
             if (activeStickers.Count == poolSize)
             {
-                SpriteRenderer sr2 = activeStickers.Dequeue();
-                sr2.gameObject.SetActive(false);
-                stickerPool.Enqueue(sr2);
+                SpriteRenderer oldest = activeStickers.Dequeue();
+                oldest.gameObject.SetActive(false);
+                stickerPool.Enqueue(oldest);
             }
 
         }

@@ -49,8 +49,8 @@ public class ParticleTextureChanger : MonoBehaviour
         }
 
         thisTexture = textures[currentTexture];
-        var texturechange = particle.shape;
-        texturechange.texture = thisTexture;
+        var shape = particle.shape;
+        shape.texture = thisTexture;
 
         isActive = false;
     }
