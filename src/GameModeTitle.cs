@@ -26,14 +26,14 @@ public class GameModeTitle : GameModeBase
     }
     public void SetVersion(string latest)
     {
-        string tag = "Version " + gm.torvilix.ClientVersion();
+        string label = "Version " + gm.torvilix.ClientVersion();
 
         // The update note appears only when a latest version was received and differs as a string
         // from the client's.
         if(latest != null && latest != gm.torvilix.ClientVersion())
-            tag += " (update available!)";
+            label += " (update available!)";
 
-        versionText.text = "<link=\"https://store.steampowered.com/news/app/YOUR_STEAM_APP_ID\">" + tag + "</link>";
+        versionText.text = "<link=\"https://store.steampowered.com/news/app/YOUR_STEAM_APP_ID\">" + label + "</link>";
     }
 
     public override void GainFocus()

@@ -27,11 +27,11 @@ public class MouseParticleInteractor : MonoBehaviour
 
     void Update()
     {
-        Vector3 m = Input.mousePosition;
+        Vector3 mousePosition = Input.mousePosition;
         // ScreenToWorldPoint treats z as the distance from the camera. With 0 the collider would
         // sit on the camera itself.
-        m.z = 10.0f; //must set z coord to distance from the camera you want collider to be at
-        mouseCollider.position = GameManager.instance.cam.unityCam.ScreenToWorldPoint(m);
+        mousePosition.z = 10.0f; //must set z coord to distance from the camera you want collider to be at
+        mouseCollider.position = GameManager.instance.cam.unityCam.ScreenToWorldPoint(mousePosition);
     }
 
     /// <summary>
