@@ -12,7 +12,7 @@ public class SettingWidgetString : MonoBehaviour {
 	public InputField input;
 
 	/// <summary>
-	/// A focus flag that the shown code never reads or writes.
+	/// A focus flag; nothing reads or writes it at present.
 	/// </summary>
 	public bool wasFocused;
 
