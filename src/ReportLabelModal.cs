@@ -35,14 +35,14 @@ public class ReportLabelModal : MonoBehaviour
         toggleStringPairs.Clear();
         buttonPrefab.SetActive(true);
 
-        foreach (var r in requestLabels)
+        foreach (var label in requestLabels)
         {
 
             var button = Instantiate(buttonPrefab);
-            toggleStringPairs.Add(button.GetComponentInChildren<Toggle>(), r);
+            toggleStringPairs.Add(button.GetComponentInChildren<Toggle>(), label);
             //add all labels, which is the list of possible labels for each response
             button.transform.SetParent(buttonsParent.transform);
-            ((TMP_Text)button.GetComponentInChildren<TextMeshProUGUI>()).SetText(r);
+            button.GetComponentInChildren<TextMeshProUGUI>().SetText(label);
             // Reset after reparenting, because SetParent keeps the world scale by default.
             button.transform.localScale = new Vector3(1, 1, 1);
             buttons.Add(button);
