@@ -75,13 +75,13 @@ public class SettingsModuleScreenSaver : SettingsModuleBase
         // Only three settings get widgets. interruptForNotifications and fontSize keep their
         // serialized values unless they are set from code.
         UIConfigs.Add(new UIConfig("showAirplanes", "Show Airplanes", UIConfig.FIELD_TYPE.BOOL));
-        var sbc = new UIConfig("secondsBetweenAirplanes", "Seconds Between Airplanes", UIConfig.FIELD_TYPE.SLIDER_FLOAT);
+        var betweenAirplanesConfig = new UIConfig("secondsBetweenAirplanes", "Seconds Between Airplanes", UIConfig.FIELD_TYPE.SLIDER_FLOAT);
         // The slider runs from 3 to 120 seconds, and the default of 3 sits on the lower bound.
-        sbc.minMax = new Vector2(3f, 120);
-        UIConfigs.Add(sbc);
-        var svc = new UIConfig("secondsToViewAirplane", "Seconds to View Airplane", UIConfig.FIELD_TYPE.SLIDER_FLOAT);
+        betweenAirplanesConfig.minMax = new Vector2(3f, 120);
+        UIConfigs.Add(betweenAirplanesConfig);
+        var viewAirplaneConfig = new UIConfig("secondsToViewAirplane", "Seconds to View Airplane", UIConfig.FIELD_TYPE.SLIDER_FLOAT);
         // The slider runs from 5 to 120 seconds, and the default of 10 is inside it.
-        svc.minMax = new Vector2(5, 120f);
-        UIConfigs.Add(svc);
+        viewAirplaneConfig.minMax = new Vector2(5, 120f);
+        UIConfigs.Add(viewAirplaneConfig);
     }
 }
