@@ -22,12 +22,12 @@ public class SettingsModuleVersion : SettingsModuleBase
 
     public string VersionString()
     {
-        var s = _buildVersion.ToString("F");
-        var t = s.Substring(0, 4) + "." + s.Substring(4, 2) + "." + s.Substring(6, 2) + "." + s.Substring(8, 2);
+        var digits = _buildVersion.ToString("F");
+        var version = digits.Substring(0, 4) + "." + digits.Substring(4, 2) + "." + digits.Substring(6, 2) + "." + digits.Substring(8, 2);
         if (suffix != "")
-            t += "-" + suffix;
+            version += "-" + suffix;
 
-        return t;
+        return version;
     }
 
     [SerializeField] public double _lastVersion = 20171219;
