@@ -69,29 +69,27 @@ public class RotateCamera : MonoBehaviour
             // While _pastEdge is set the drag branch is skipped. It clears when horizontal input
             // reverses past zero, or on release.
             _pastEdge = true;
-            float tempXAxis = xAxis;
-            float tempYAxis = yAxis;
-            if (tempXAxis < 0)
+            if (xAxis < 0)
             {
                 _negAxis = true;
             }
-            if (tempXAxis > 0)
+            if (xAxis > 0)
             {
                 _negAxis = false;
             }
-            if (tempYAxis < 0)
+            if (yAxis < 0)
             {
                 _negYAxis = true;
             }
-            if (tempYAxis > 0)
+            if (yAxis > 0)
             {
                 _negYAxis = false;
             }
 
-            Vector3 newVelocity = virtualCamera.transform.position;
+            Vector3 cameraPosition = virtualCamera.transform.position;
             // Pulls the target back toward the camera's current spot, with 0.1 seconds smoothing
             // and at most 1 unit per second.
-            newPos = Vector3.SmoothDamp(newPos, newVelocity, ref velocity, 0.1f, 1);
+            newPos = Vector3.SmoothDamp(newPos, cameraPosition, ref velocity, 0.1f, 1);
             xAxis = xAxis + Input.GetAxis("Mouse X");
             xAxis = Mathf.Clamp(xAxis, -2, 2);
             yAxis = yAxis + Input.GetAxis("Mouse Y");
