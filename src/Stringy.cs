@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 using TMPro;
 using UnityEngine;
-using XmlReader = System.Xml.XmlReader;
 
 #endregion
 
@@ -196,8 +195,7 @@ public class Stringy : MonoBehaviour
                 xmlStrings.XmlResolver = null;
                 xmlStrings.LoadXml(xmlText);
 
-                var nodes = xmlStrings.GetElementsByTagName("level");
-                LoopNodeList(nodes, language);
+                LoopNodeList(xmlStrings.GetElementsByTagName("level"), language);
                 LoopNodeList(xmlStrings.GetElementsByTagName("section"), language);
                 LoopNodeList(xmlStrings.GetElementsByTagName("global"), language);
                 LoopNodeList(xmlStrings.GetElementsByTagName("credits"), language);
@@ -233,8 +231,8 @@ public class Stringy : MonoBehaviour
                         byID[grandchild.Name + "-" + idStr + "/" + type] = new List<string>();
                     // Turns a literal backslash-n into a newline and unescapes &amp;. Any other
                     // markup in InnerXml stays as written.
-                    var v = (string)grandchild.InnerXml.Replace("\\n", "\n").Replace("&amp;", "&");
-                    byID[grandchild.Name + "-" + idStr + "/" + type].Add(v);
+                    var text = grandchild.InnerXml.Replace("\\n", "\n").Replace("&amp;", "&");
+                    byID[grandchild.Name + "-" + idStr + "/" + type].Add(text);
                 }
             }
         }
