@@ -113,44 +113,44 @@ public class Stringy : MonoBehaviour
 
         var wrapped = s;
         var cur = 0;
-        var bs = -1;
-        var cols_left = 0;
+        var breakAt = -1;
+        var lineLength = 0;
         foreach (var c in s)
         {
             if (c == ' ' || c == '\n')
             {
-                if (cols_left >= cols)
+                if (lineLength >= cols)
                 {
-                    if (cols_left == cols || bs < 0)
-                        bs = cur;
+                    if (lineLength == cols || breakAt < 0)
+                        breakAt = cur;
 
-                    if (bs > 0 && c == ' ')
+                    if (breakAt > 0 && c == ' ')
                       {
-                        wrapped   = wrapped.Insert(bs, "\n");
+                        wrapped   = wrapped.Insert(breakAt, "\n");
                         wrapped   = wrapped.Replace("\n ", "\n");
-                          cols_left = cur - bs - 1;
-                          bs = bs == cur ? -1 : cur;
+                          lineLength = cur - breakAt - 1;
+                          breakAt = breakAt == cur ? -1 : cur;
                       }
                 }
                 else
-                    bs = cur;
+                    breakAt = cur;
             }
             if (c == '\n')
             {
-                cols_left = 0;
-                bs = -1;
+                lineLength = 0;
+                breakAt = -1;
             }
 
           
-            cols_left += 1;
+            lineLength += 1;
             cur += 1;
         }
 
-        if (bs > 0 && cols_left >= cols)
+        if (breakAt > 0 && lineLength >= cols)
         {
-            wrapped = wrapped.Insert(bs, "\n");
+            wrapped = wrapped.Insert(breakAt, "\n");
             wrapped = wrapped.Replace("\n ", "\n");
-            cols_left = cur - bs;
+            lineLength = cur - breakAt;
         }
 
         return wrapped;
