@@ -157,14 +157,14 @@ public class RoomDisplay : ModuleBase
         // Check for and instantiate special camera meshes
         if (currentRoom.followCameraParent != null)
         {
-            GameObject g = GameObject.Instantiate(currentRoom.followCameraParent);
-            g.transform.SetParent(gm.cam.roomContentMount.transform);
-            g.transform.localPosition = Vector3.zero;
-            g.transform.localRotation = Quaternion.identity;
+            GameObject followCameraCopy = GameObject.Instantiate(currentRoom.followCameraParent);
+            followCameraCopy.transform.SetParent(gm.cam.roomContentMount.transform);
+            followCameraCopy.transform.localPosition = Vector3.zero;
+            followCameraCopy.transform.localRotation = Quaternion.identity;
             // The template is turned off and only the mounted copy stays active, so the follow
             // object appears once.
             currentRoom.followCameraParent.SetActive(false);
-            g.SetActive(true);
+            followCameraCopy.SetActive(true);
         }
 
         // Determine what content to show
