@@ -33,7 +33,7 @@ public class AirplaneFlock : ModuleBase
     public override void OnLogin()
     {
         // Call the API to get our latest Letters
-        gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
+        gm.mailman.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
 
 
     }
@@ -44,7 +44,7 @@ public class AirplaneFlock : ModuleBase
         if (UpdateCount() == 0)
         {
             // Call the API to get more airplanes
-            gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
+            gm.mailman.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
         }
 
 
@@ -173,7 +173,7 @@ public class AirplaneFlock : ModuleBase
         if (UpdateCount() == 0)
         {
             // Call the API to get our latest Letters
-            gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
+            gm.mailman.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
         }
 
     }

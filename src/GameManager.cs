@@ -20,7 +20,7 @@ public class GameManager : MonoBehaviour
     public ModuleManager modules;
     public SFX sfx;
 
-    public Mailman torvilix;
+    public Mailman mailman;
     public SteamIntegration steam;
     public RoomIndex roomIndex;
     public StickerIndex stickerIndex;
@@ -45,7 +45,7 @@ public class GameManager : MonoBehaviour
         // Awake finds it.
         instance = this;
 
-        torvilix = new Mailman(this);
+        mailman = new Mailman(this);
         modules = new ModuleManager();
         modules.Add(demo);
         modules.Add(steam);

@@ -33,7 +33,7 @@ public class GameModeOptions : GameModeBase
         backButton.OnSelect(null);
 
 
-        if (gm.torvilix.userStatus.isAuthenticated)
+        if (gm.mailman.userStatus.isAuthenticated)
         {
             CreateUI(new List<string>() { "audio", "graphics", "signature" });
         }

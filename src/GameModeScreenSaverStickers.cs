@@ -51,7 +51,7 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
     {
         spawnClock += Time.deltaTime;
         // spawnRate is the seconds between stickers. A player with no stickers gets none.
-        if (spawnClock >= spawnRate && gm.torvilix.userStatus.stickers.Count > 0)
+        if (spawnClock >= spawnRate && gm.mailman.userStatus.stickers.Count > 0)
         {
             // Spawn another
             SpriteRenderer sr = stickerPool.Dequeue();
@@ -62,7 +62,7 @@ public class GameModeScreenSaverStickers : GameModeScreenSaverBase
             Color c = sr.color;
             c.a = 0;
             sr.color = c;
-            sr.sprite = gm.stickerIndex.Get(gm.torvilix.userStatus.stickers[Random.Range(0, gm.torvilix.userStatus.stickers.Count)]).sprite;
+            sr.sprite = gm.stickerIndex.Get(gm.mailman.userStatus.stickers[Random.Range(0, gm.mailman.userStatus.stickers.Count)]).sprite;
             activeStickers.Enqueue(sr);
             spawnClock = 0;
 

@@ -26,11 +26,11 @@ public class GameModeTitle : GameModeBase
     }
     public void SetVersion(string latest)
     {
-        string label = "Version " + gm.torvilix.ClientVersion();
+        string label = "Version " + gm.mailman.ClientVersion();
 
         // The update note appears only when a latest version was received and differs as a string
         // from the client's.
-        if(latest != null && latest != gm.torvilix.ClientVersion())
+        if(latest != null && latest != gm.mailman.ClientVersion())
             label += " (update available!)";
 
         versionText.text = "<link=\"https://store.steampowered.com/news/app/YOUR_STEAM_APP_ID\">" + label + "</link>";

@@ -171,9 +171,9 @@ public class RoomDisplay : ModuleBase
         List<string> stickersToShow = new List<string>();
 
         // Iterate through all pretty stickers
-        if (gm.torvilix.userStatus.isAuthenticated)
+        if (gm.mailman.userStatus.isAuthenticated)
         {
-            foreach (string s in gm.torvilix.userStatus.stickers)
+            foreach (string s in gm.mailman.userStatus.stickers)
             {
                 if (gm.saves.Get().displayedRoomObjects.Contains(s))
                     stickersToShow.Add(s);
@@ -193,9 +193,9 @@ public class RoomDisplay : ModuleBase
         List<string> stickersToShow = new List<string>();
 
         // Iterate through all pretty stickers
-        if (gm.torvilix.userStatus.isAuthenticated)
+        if (gm.mailman.userStatus.isAuthenticated)
         {
-            foreach (string s in gm.torvilix.userStatus.stickers)
+            foreach (string s in gm.mailman.userStatus.stickers)
             {
                 if (gm.saves.Get().displayedRoomObjects.Contains(s))
                     stickersToShow.Add(s);

@@ -40,13 +40,13 @@ public class SettingsModuleSignature : SettingsModuleBase
     /// </summary>
     private void UpdateSignature()
     {
-        if (signature != GameManager.instance.torvilix.userStatus.signature)
+        if (signature != GameManager.instance.mailman.userStatus.signature)
             if (signature.Length == 1)
             {
                 // Handed to the callback so it stores the value that was sent, even if signature
                 // changes before the reply.
                 string pendingSignature = signature;
-                GameManager.instance.torvilix.UpdateSignature(signature, result => OnSignatureUpdated(result, pendingSignature));
+                GameManager.instance.mailman.UpdateSignature(signature, result => OnSignatureUpdated(result, pendingSignature));
             }
     }
 
@@ -55,7 +55,7 @@ public class SettingsModuleSignature : SettingsModuleBase
         // Any status other than "error" counts as success, and userStatus changes only then.
         if (result.status != "error")
         {
-            GameManager.instance.torvilix.userStatus.signature = pendingSignature;
+            GameManager.instance.mailman.userStatus.signature = pendingSignature;
             Debug.Log("Signature updated!");
         }
         else

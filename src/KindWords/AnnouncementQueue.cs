@@ -119,11 +119,11 @@ namespace KindWords
 
                     // Unauthenticated users have the clock reset without a poll and without
                     // growing the period.
-                    if (gm.torvilix.userStatus.isAuthenticated)
+                    if (gm.mailman.userStatus.isAuthenticated)
                     {
                         updateUserPeriod += autoUpdateRateDecay;
                         updateUserPeriod = Mathf.Clamp(updateUserPeriod, updateUserPeriodMin, updateUserPeriodMax);
-                        gm.torvilix.UpdateUserStatus(OnUpdateUserStatusComplete);
+                        gm.mailman.UpdateUserStatus(OnUpdateUserStatusComplete);
                     }
                 }
             }
@@ -145,7 +145,7 @@ namespace KindWords
 
         void CheckLocalDataForAnnouncements()
         {
-            SoldeLia.UserStatus us = gm.torvilix.userStatus;
+            SoldeLia.UserStatus us = gm.mailman.userStatus;
 
             bool isFirstRun = false;
             // The first status seen sets the baseline; on that run only the timestamp is recorded

@@ -148,7 +148,7 @@ namespace KindWords
             gm.modes.Get<GameModeDeerOverlay>().SkipMode(Stringy.GetList("SendingLetter"));
 
 
-            gm.torvilix.CreateResponse(gm.torvilix.userStatus.guid, input.Value(), request.requestguid, stickerID, OnMailmanDone, false);
+            gm.mailman.CreateResponse(gm.mailman.userStatus.guid, input.Value(), request.requestguid, stickerID, OnMailmanDone, false);
 
         }
 
@@ -206,7 +206,7 @@ namespace KindWords
         {
             gm.modes.Get<GameModeDeerOverlay>().SkipMode(Stringy.GetList("SendingLetter"));
 
-            gm.torvilix.CreateResponse(gm.torvilix.userStatus.guid, input.Value(), request.requestguid, stickerID, OnMailmanDone, true);
+            gm.mailman.CreateResponse(gm.mailman.userStatus.guid, input.Value(), request.requestguid, stickerID, OnMailmanDone, true);
 
         }
 

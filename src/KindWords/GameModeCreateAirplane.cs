@@ -75,7 +75,7 @@ namespace KindWords
 
 		public void Send(){
 			gm.modes.Get<GameModeDeerOverlay>().SkipMode(Stringy.GetList("SendingAirplane"));
-			gm.torvilix.CreateAirplane(input.Value(), OnMailmanDone);
+			gm.mailman.CreateAirplane(input.Value(), OnMailmanDone);
 		}
 
 		void OnMailmanDone(RequestResult result){
@@ -124,7 +124,7 @@ namespace KindWords
 		public void ConfirmSend(){
 			gm.modes.Get<GameModeDeerOverlay>().SkipMode(Stringy.GetList("SendingAirplane"));
 			// The trailing true sends the same text again as already confirmed by the player.
-			gm.torvilix.CreateAirplane(input.Value(), OnMailmanDone, true);
+			gm.mailman.CreateAirplane(input.Value(), OnMailmanDone, true);
 		}
 
 		public override void DoLateUpdate(){

@@ -48,7 +48,7 @@ namespace KindWords{
 			int emergencyBreak = 0;			
 			while(!allRequestsFetched){
 				fetching = true;
-				gm.torvilix.GetRequestSet(requestOffset, OnMailmanDoneLoadingRequestSet);
+				gm.mailman.GetRequestSet(requestOffset, OnMailmanDoneLoadingRequestSet);
 				// The mailman callbacks clear this flag, on error as well as on success, so each
 				// page is awaited before the next offset is requested.
 				while(fetching){
@@ -72,7 +72,7 @@ namespace KindWords{
 				// This loop has no cap; an error response ends the routine.
 				while(!allRepliesFetched){
 					fetching = true;
-					gm.torvilix.GetResponseSet(request.requestguid, replyOffset, OnMailmanDoneLoadingResponseSet);
+					gm.mailman.GetResponseSet(request.requestguid, replyOffset, OnMailmanDoneLoadingResponseSet);
 					while(fetching){
 						yield return null;
 					}

@@ -68,7 +68,7 @@ namespace KindWords{
 				// still leaves credentials for the next start.
 				gm.saves.SetUserGUID(result.body.user.guid);
 				gm.saves.SetSecret(result.body.user.secret);
-				gm.torvilix.AuthenticateUser(result.body.user.guid, result.body.user.secret, OnUserLoaded);
+				gm.mailman.AuthenticateUser(result.body.user.guid, result.body.user.secret, OnUserLoaded);
 			}else{
 				if(result == null){
 					deer.Queue("Oh no! The post office is on <color=#992222>fire</color>!");
@@ -162,7 +162,7 @@ namespace KindWords{
 			// sent only once while the callback is pending.
 			state = STATES.CREATING_USER;
 			// Only the first character of the entered name is sent; an empty name throws here.
-			gm.torvilix.CreateUser(""+nameEntered[0], OnUserCreated);
+			gm.mailman.CreateUser(""+nameEntered[0], OnUserCreated);
 		}
 		
 		void OnError(){

@@ -50,7 +50,7 @@ namespace KindWords
 				responsesPile.nextButton = nextLetter;
 				responsesPile.previousButton = previousLetter;
 				
-				gm.torvilix.GetRequestSet(0, OnMailmanDoneLoadingRequestSet);
+				gm.mailman.GetRequestSet(0, OnMailmanDoneLoadingRequestSet);
 				loadingRequests = true;
 				gm.canvasGroupFader.In(loadingOverlay);
 				gm.roomDisplay.currentRoom.kid.AnimReading();
@@ -97,7 +97,7 @@ namespace KindWords
 
 		void OnMailmanDoneLoadingResponseSet(RequestResult result){
 			if(result.status != "error"){
-				gm.torvilix.userStatus.newStickers = result.body.user.newStickers;
+				gm.mailman.userStatus.newStickers = result.body.user.newStickers;
 				// Each reply page replaces the pile and the letter list rather than adding to
 				// them.
 				responsesPile.Clear();
@@ -130,14 +130,14 @@ namespace KindWords
 		// Request Card Pile Streaming
 		public void LoadRequestPileContent(int offset, RequestCompleteCallback callback){
 			gm.canvasGroupFader.In(loadingOverlay);
-			gm.torvilix.GetRequestSet(offset, callback);
+			gm.mailman.GetRequestSet(offset, callback);
 		}
 
 		// Response Pile Streaming
 		public void LoadResponsePileContent(int offset, RequestCompleteCallback callback){
 			gm.canvasGroupFader.In(loadingOverlay);
 			// Replies are fetched for the request currently on top of the request pile.
-			gm.torvilix.GetResponseSet(requests[requestPile.CurrentIndex()].requestguid, offset, callback);
+			gm.mailman.GetResponseSet(requests[requestPile.CurrentIndex()].requestguid, offset, callback);
 		}
 
 		public void OnRequestCardChanged(){
@@ -146,7 +146,7 @@ namespace KindWords
 			// With no requests there is no current index to read, so the reply pile is left empty.
 			if(requests.Count>0){
 				currentRequest = requests[requestPile.CurrentIndex()];
-				gm.torvilix.GetResponseSet(requests[requestPile.CurrentIndex()].requestguid, 0, OnMailmanDoneLoadingResponseSet);
+				gm.mailman.GetResponseSet(requests[requestPile.CurrentIndex()].requestguid, 0, OnMailmanDoneLoadingResponseSet);
 			}
 		}
 

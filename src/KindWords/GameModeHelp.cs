@@ -57,7 +57,7 @@ namespace KindWords{
 		}
 		
 		public void OnSendFeedback(){
-			GameManager.instance.torvilix.SendFeedback(feedbackInput.text, OnMailmanDone);
+			GameManager.instance.mailman.SendFeedback(feedbackInput.text, OnMailmanDone);
 			// The thanks panel shows at once, before the server replies; a failure is reported
 			// later through the deer overlay.
 			gm.canvasGroupFader.In(feedbackThanks, 0f);

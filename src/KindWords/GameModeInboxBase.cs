@@ -61,7 +61,7 @@ namespace KindWords
             {
                 page.alpha = 0;
                 envelope.alpha = 1;
-                envelopeTo.text = "Kindred Spirit " + GameManager.instance.torvilix.userStatus.signature;
+                envelopeTo.text = "Kindred Spirit " + GameManager.instance.mailman.userStatus.signature;
                 envelopeFrom.text = "From: " + letter.signature;
             }
         }
@@ -170,15 +170,15 @@ namespace KindWords
             }
             else
             {
-                gm.torvilix.OpenResponse( letter.responseguid, OnLetterOpened );
+                gm.mailman.OpenResponse( letter.responseguid, OnLetterOpened );
             }
 
             // A sticker that was new is moved from newStickers into stickers on first open; the
             // reveal mode is shown only if the index knows that id.
-            if ( gm.torvilix.userStatus.newStickers.Contains( letter.stickerid ) )
+            if ( gm.mailman.userStatus.newStickers.Contains( letter.stickerid ) )
             {
-                gm.torvilix.userStatus.stickers.Add( letter.stickerid );
-                gm.torvilix.userStatus.newStickers.Remove( letter.stickerid );
+                gm.mailman.userStatus.stickers.Add( letter.stickerid );
+                gm.mailman.userStatus.newStickers.Remove( letter.stickerid );
 
                 if ( gm.stickerIndex.IsValid(letter.stickerid) )
                 {
@@ -244,7 +244,7 @@ namespace KindWords
                 SoldeLia.LetterResponse response = letters[responsesPile.CurrentIndex()].letter;
                 response.SetAcknowledged();
 
-                gm.torvilix.CreateResponseAck( response.responseguid, stickerID, OnMailmanDoneWithThanks );
+                gm.mailman.CreateResponseAck( response.responseguid, stickerID, OnMailmanDoneWithThanks );
             }
         }
 
@@ -307,7 +307,7 @@ namespace KindWords
         public virtual void Delete()
         {
             gm.modes.Get<GameModeDeerOverlay>().SkipMode( Stringy.GetList( "DeletingRequest" ) );
-            gm.torvilix.DeleteRequest( currentRequest.requestguid, OnMailmanDoneWithDelete );
+            gm.mailman.DeleteRequest( currentRequest.requestguid, OnMailmanDoneWithDelete );
         }
 
         protected void OnMailmanDoneWithDelete( SoldeLia.RequestResult result )
@@ -358,7 +358,7 @@ namespace KindWords
             LetterDisplay currentletterDisplay = letters[responsesPile.CurrentIndex()];
             
             gm.modes.Get<GameModeDeerOverlay>().SkipMode( Stringy.GetList( "DeletingResponse" ) );
-            gm.torvilix.RetireResponse( currentletterDisplay.letter.responseguid, OnMailmanDoneWithRetireResponse );
+            gm.mailman.RetireResponse( currentletterDisplay.letter.responseguid, OnMailmanDoneWithRetireResponse );
         }
 
         protected void OnMailmanDoneWithRetireResponse( SoldeLia.RequestResult result )

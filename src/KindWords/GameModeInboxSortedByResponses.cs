@@ -37,7 +37,7 @@ namespace KindWords
 				responsesPile.nextButton = nextLetter;
 				responsesPile.previousButton = previousLetter;
 				responsesPile.OnIndexChanged = OnResponseChanged;
-				gm.torvilix.GetInboxSortedByNewest(0, OnMailmanDoneLoadingInboxSet);
+				gm.mailman.GetInboxSortedByNewest(0, OnMailmanDoneLoadingInboxSet);
 				loadingRequests = true;
 				gm.canvasGroupFader.In(loadingOverlay);
 				gm.roomDisplay.currentRoom.kid.AnimReading();
@@ -49,7 +49,7 @@ namespace KindWords
 
 		void OnMailmanDoneLoadingInboxSet(RequestResult result){
 			if(result.status != "error"){
-				gm.torvilix.userStatus.newStickers = result.body.user.newStickers;
+				gm.mailman.userStatus.newStickers = result.body.user.newStickers;
 				responsesPile.Clear();
 				letters.Clear();
 				List<GameObject> cards = new List<GameObject>();
@@ -66,7 +66,7 @@ namespace KindWords
 				// Requests are cached so OnResponseChanged can find the parent of any reply by its
 				// guid.
 				foreach(LetterRequest request in result.body.requests){
-					gm.torvilix.cache.Add(request);
+					gm.mailman.cache.Add(request);
 				}
 				responsesPile.Populate(cards);
 				letterDisplayPrefab.gameObject.SetActive(false);
@@ -84,7 +84,7 @@ namespace KindWords
 		// Request Card Pile Streaming
 		public void LoadRequestPileContent(int offset, RequestCompleteCallback callback){
 			gm.canvasGroupFader.In(loadingOverlay);
-			gm.torvilix.GetRequestSet(offset, callback);
+			gm.mailman.GetRequestSet(offset, callback);
 		}
 
 		public void OnResponseChanged(){
@@ -93,9 +93,9 @@ namespace KindWords
 			if(responsesPile.cards.Count > 0){
 				LetterResponse currentResponse = responsesPile.cards[responsesPile.CurrentIndex()].GetComponent<LetterDisplay>().letter;
 				// A reply whose request is not in the cache shows no request card.
-				requestCard.gameObject.SetActive(gm.torvilix.cache.Has(currentResponse.requestguid));
-				if(gm.torvilix.cache.Has(currentResponse.requestguid)){
-					currentRequest = gm.torvilix.cache.GetRequest(currentResponse.requestguid);
+				requestCard.gameObject.SetActive(gm.mailman.cache.Has(currentResponse.requestguid));
+				if(gm.mailman.cache.Has(currentResponse.requestguid)){
+					currentRequest = gm.mailman.cache.GetRequest(currentResponse.requestguid);
 					// the pile for the response requests is seperarate from the response pile, so we have to change that card when changing response cards
 					requestCard.Set(currentRequest);
 				}
@@ -112,7 +112,7 @@ namespace KindWords
 		// Response Pile Streaming
 		public void LoadResponsePileContent(int offset, RequestCompleteCallback callback){
 			gm.canvasGroupFader.In(loadingOverlay);
-			gm.torvilix.GetInboxSortedByNewest(offset, callback);
+			gm.mailman.GetInboxSortedByNewest(offset, callback);
 		}
 		
 		// Navigation

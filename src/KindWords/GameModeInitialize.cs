@@ -34,7 +34,7 @@ namespace KindWords{
 			// the player whether to open the save file manager.
 			switch(gm.saves.loadStatus){
 				case Saves.LOAD_STATUSES.GOOD:
-					gm.torvilix.InitializeNetwork(InitializationComplete, gm, !production);
+					gm.mailman.InitializeNetwork(InitializationComplete, gm, !production);
 					tryingToConnect = true;
 					connectingClock = 0f;
 					break;
@@ -58,7 +58,7 @@ namespace KindWords{
 			// then.
 			connectingClock += Time.deltaTime;
 			if(tryingToConnect && connectingClock > timeBeforeShowingConnecting){
-				connectingMessageParent.gameObject.SetActive(gm.torvilix.networkStatus.inProgress);
+				connectingMessageParent.gameObject.SetActive(gm.mailman.networkStatus.inProgress);
 			}
 			base.DoUpdate();
 		}
@@ -76,12 +76,12 @@ namespace KindWords{
 					
 				case SoldeLia.NetworkStates.ERROR:
 					gm.error.Run(new string[]{networkStatus.currentServer.errorMessage}, AfterError);
-					gm.torvilix.log.PrintAll();
+					gm.mailman.log.PrintAll();
 					break;
 					
 				default:
 					gm.error.Run(new string[]{"Unable to connect to network"}, AfterError);
-					gm.torvilix.log.PrintAll();
+					gm.mailman.log.PrintAll();
 					break;
 			}
 		}
@@ -93,7 +93,7 @@ namespace KindWords{
 					gm.saves.Delete();
 					gm.error.Run(Stringy.GetList("UserAccountMissingSecret"), AfterError);
 				}else{
-					gm.torvilix.AuthenticateUser(gm.saves.Get().userGUID, gm.saves.Get().secret, OnAuthenticationCompleted);
+					gm.mailman.AuthenticateUser(gm.saves.Get().userGUID, gm.saves.Get().secret, OnAuthenticationCompleted);
 				}
 			}else{
 				gm.modes.Push<GameModeLogos>();

@@ -36,7 +36,7 @@ namespace KindWords
             input.lineLimit = lineLimit;
             input.characterLimit = characterLimit;
 
-            signature.text = "- " + gm.torvilix.userStatus.signature;
+            signature.text = "- " + gm.mailman.userStatus.signature;
 
             sendButton.onClick.AddListener( OnSend );
             backButton.onClick.AddListener( OnBack );
@@ -129,7 +129,7 @@ namespace KindWords
         public void Send()
         {
             gm.modes.Get<GameModeDeerOverlay>().SkipMode( Stringy.GetList( "SendingRequest" ) );
-            gm.torvilix.CreateRequest( input.Value(), OnMailmanDone, false );
+            gm.mailman.CreateRequest( input.Value(), OnMailmanDone, false );
         }
 
         private void OnMailmanDone( SoldeLia.RequestResult result )
@@ -189,7 +189,7 @@ namespace KindWords
         public void ConfirmSend()
         {
             gm.modes.Get<GameModeDeerOverlay>().SkipMode( Stringy.GetList( "SendingRequest" ) );
-            gm.torvilix.CreateRequest( input.Value(), OnMailmanDone, true );
+            gm.mailman.CreateRequest( input.Value(), OnMailmanDone, true );
         }
 
         public void OnViewRequests()

@@ -148,7 +148,7 @@ namespace KindWords
 			// left halfway.
 			reportButton.gameObject.SetActive(false);
 			backButton.gameObject.SetActive(false);
-			gm.torvilix.ReportContent(guidToReport, type, reasonText.text, labels, OnMailmanDone);
+			gm.mailman.ReportContent(guidToReport, type, reasonText.text, labels, OnMailmanDone);
 		}
 
 		void OnMailmanDone(RequestResult result){

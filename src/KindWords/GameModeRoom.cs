@@ -94,7 +94,7 @@ namespace KindWords
             moreShowing = false;
 
             // The airplane count is checked only for an authenticated user.
-            if ( gm.torvilix.userStatus.isAuthenticated )
+            if ( gm.mailman.userStatus.isAuthenticated )
             {
                 gm.airplanes.CheckIfZeroAirplanes();
             }
@@ -168,7 +168,7 @@ namespace KindWords
 
         private void YesNotifications()
         {
-            Application.OpenURL( gm.torvilix.NotificationsURL() );
+            Application.OpenURL( gm.mailman.NotificationsURL() );
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace KindWords
             {
                 StickerSheet newSheet = Instantiate( unlockedPrefab );
 
-                newSheet.UpdateVisibility( gm.torvilix.userStatus.stickers );
+                newSheet.UpdateVisibility( gm.mailman.userStatus.stickers );
                 newSheet.reportToWhenClicked = gameObject;
 
                 gm.canvasGroupFader.In( newSheet.GetComponent<CanvasGroup>(), 0f );

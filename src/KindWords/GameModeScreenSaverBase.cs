@@ -61,7 +61,7 @@ namespace KindWords
 
             // The fetch is started before listeners and settings are wired; its callback sets the
             // state, so a reply that arrives early still works.
-            gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
+            gm.mailman.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
 
             backButton.onClick.AddListener(delegate
             {
@@ -182,7 +182,7 @@ namespace KindWords
                 state = STATES.LOADING;
                 // Refetches when everything has been shown; OnMailmanDone waits the gap before the
                 // next look.
-                gm.torvilix.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
+                gm.mailman.GetAirplanes(gm.saves.Get().airplaneListHead, gm.saves.Get().airplaneListTail, OnMailmanDone);
             }
 
         }

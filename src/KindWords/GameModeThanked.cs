@@ -16,7 +16,7 @@ namespace KindWords{
 		}
 		
 		bool HasNewSticker(SoldeLia.LetterResponse letter){
-			return !gm.torvilix.userStatus.stickers.Contains(letter.acksticker);
+			return !gm.mailman.userStatus.stickers.Contains(letter.acksticker);
 		}
 		
 		public override void DoStart(DoStartCompleteDelegate onComplete){
@@ -27,7 +27,7 @@ namespace KindWords{
 			// in the index.
 			showingSticker = HasNewSticker(letter) && gm.stickerIndex.IsValid(letter.acksticker);
 			
-			gm.torvilix.MarkResponseAckReceived(letter.responseguid, OnMailmanDone);
+			gm.mailman.MarkResponseAckReceived(letter.responseguid, OnMailmanDone);
 			
 			if(!showingSticker){
 				Stringy.SetVariable("Sticker", letter.acksticker);
@@ -36,8 +36,8 @@ namespace KindWords{
 			}else{
 				// Marks the sticker owned on the client right away, so it is not shown as new a
 				// second time.
-				gm.torvilix.userStatus.stickers.Add(letter.acksticker);
-				gm.torvilix.userStatus.newStickers.Remove(letter.acksticker);
+				gm.mailman.userStatus.stickers.Add(letter.acksticker);
+				gm.mailman.userStatus.newStickers.Remove(letter.acksticker);
 				gm.deerTalk.Queue(Stringy.Get("ThanksReceivedNewSticker"));
 				// Pushed rather than replaced, so this mode gets focus back once the overlay pops
 				// and GainFocus then shows the sticker.

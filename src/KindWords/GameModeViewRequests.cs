@@ -73,7 +73,7 @@ namespace KindWords
         {
             gm.cam.SwitchCam(gm.cam.deskCloseup);
 
-            gm.torvilix.GetPublicRequests(OnGetPublicRequestsComplete);
+            gm.mailman.GetPublicRequests(OnGetPublicRequestsComplete);
 
             isLoading = true;
             showingLoadingMessage = false;

@@ -467,7 +467,7 @@ namespace KindWords
 
         public override void OnLogin()
         {
-            GameManager.instance.settings.Get<SettingsModuleSignature>().signature = GameManager.instance.torvilix.userStatus.signature;
+            GameManager.instance.settings.Get<SettingsModuleSignature>().signature = GameManager.instance.mailman.userStatus.signature;
         }
     }
 }

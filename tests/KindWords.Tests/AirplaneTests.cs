@@ -104,10 +104,10 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.ToRoom("bob");
-            Call(p, done => Gm.torvilix.CreateAirplane("First plane", done));
+            Call(p, done => Gm.mailman.CreateAirplane("First plane", done));
             var next = DateTime.Now.AddSeconds(1.1);
             p.WaitFor(() => DateTime.Now > next, 3);
-            Call(p, done => Gm.torvilix.CreateAirplane("Second plane", done));
+            Call(p, done => Gm.mailman.CreateAirplane("Second plane", done));
             p = ToSaver(game, "twinklesButton");
             var saver = (GameModeScreenSaverTwinkles)Player.Mode;
             Assert.True(p.WaitFor(() => saver.animator.GetBool("Showing"), 10));
@@ -186,7 +186,7 @@ namespace KindWords.Tests
             Assert.False(Gm.cam.unityCam.orthographic);
             p.RunSeconds(5.1f);
             var sticker = Assert.Single(saver.activeStickers);
-            var mine = Gm.torvilix.userStatus.stickers.Select(id => Gm.stickerIndex.Get(id).sprite);
+            var mine = Gm.mailman.userStatus.stickers.Select(id => Gm.stickerIndex.Get(id).sprite);
             Assert.Contains(sticker.sprite, mine);
             float z = sticker.transform.position.z;
             p.RunSeconds(1f);
@@ -196,7 +196,7 @@ namespace KindWords.Tests
             Assert.True(Gm.cam.unityCam.orthographic);
 
             // With no stickers the saver spawns none, and a second start keeps the pool at its size.
-            Gm.torvilix.userStatus.stickers.Clear();
+            Gm.mailman.userStatus.stickers.Clear();
             p.RunSeconds(0.5f);
             p.Do("click stickersButton");
             p.RunSeconds(5.1f);

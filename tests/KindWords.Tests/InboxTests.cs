@@ -10,7 +10,7 @@ namespace KindWords.Tests
     // J8 (inbox and full history) and J9 (announcements).
     public class InboxTests
     {
-        static Mailman Mail => Player.Game.torvilix;
+        static Mailman Mail => Player.Game.mailman;
 
         static RequestResult Call(Player p, Action<RequestCompleteCallback> send)
         {

@@ -11,7 +11,7 @@ namespace KindWords.Tests
     public class ReportHelpTests
     {
         static GameManager Gm => Player.Game;
-        static string Me => Gm.torvilix.userStatus.guid;
+        static string Me => Gm.mailman.userStatus.guid;
         static string[] Labels() => Player.Visible().Where(v => v.kind == "toggle").Select(v => v.caption).ToArray();
         // The label modal's choices once it has faded in.
         static string[] Labels(Player p) { p.WaitFor(() => Labels().Length > 0, 5); return Labels(); }
@@ -41,11 +41,11 @@ namespace KindWords.Tests
         static Player AliceWithBobsReply(TestGame game)
         {
             var p = game.ToRoom("alice");
-            Call(p, done => Gm.torvilix.CreateRequest("Tell me something nice", done));
+            Call(p, done => Gm.mailman.CreateRequest("Tell me something nice", done));
             p = game.ToRoom("bob");
-            var q = Call(p, done => Gm.torvilix.GetPublicRequests(done)).body.requests.Single();
-            Call(p, done => Gm.torvilix.CreateResponse(Me, "You are wonderful", q.requestguid, "", done));
-            Call(p, done => Gm.torvilix.CreateAirplane("Have a lovely day", done));
+            var q = Call(p, done => Gm.mailman.GetPublicRequests(done)).body.requests.Single();
+            Call(p, done => Gm.mailman.CreateResponse(Me, "You are wonderful", q.requestguid, "", done));
+            Call(p, done => Gm.mailman.CreateAirplane("Have a lovely day", done));
             p = game.ToTitle("alice");
             p.Do("click startButton");
             Assert.True(p.WaitFor(() => (Player.Mode is GameModeNewLetters ? p.Do("mouse") : "") != "" && Player.Mode is GameModeInboxSortedByResponses, 20));
@@ -57,8 +57,8 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.ToRoom("bob");
-            Call(p, done => Gm.torvilix.CreateRequest("I feel lonely today", done));
-            string guid = Call(p, done => Gm.torvilix.GetRequestSet(0, done)).body.requests[0].requestguid;
+            Call(p, done => Gm.mailman.CreateRequest("I feel lonely today", done));
+            string guid = Call(p, done => Gm.mailman.GetRequestSet(0, done)).body.requests[0].requestguid;
             p = game.ToRoom("alice");
             p.Do("click viewRequestsButton");
             Assert.True(p.WaitToSee("I feel lonely today", 10));

@@ -257,7 +257,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var ana = game.ToRoom("ana");
-            foreach (var r in new[] { "One.", "Two.", "Three." }) Call(ana, cb => Player.Game.torvilix.CreateRequest(r, cb));
+            foreach (var r in new[] { "One.", "Two.", "Three." }) Call(ana, cb => Player.Game.mailman.CreateRequest(r, cb));
             var bob = game.ToRoom("bob");
             Click(bob, "viewRequestsButton");
             Assert.True(bob.WaitToSee("reply", 10));
@@ -266,7 +266,7 @@ namespace KindWords.Tests
             Reply(bob, "Lamp, then none.", false, "Bedroom.lamp", "noneButton");
 
             ana = game.ToTitle("ana");
-            var sent = Call(ana, cb => Player.Game.torvilix.GetInboxSortedByNewest(0, cb)).body.responses;
+            var sent = Call(ana, cb => Player.Game.mailman.GetInboxSortedByNewest(0, cb)).body.responses;
             Assert.Equal(new[] { "Lamp, then none.:", "Without one.:", "With a lamp.:lamp" }, sent.Select(r => r.response + ":" + r.stickerid));
         }
     }

@@ -196,7 +196,7 @@ namespace KindWords.Tests
             p.Do("key Backspace");
             p.Do("type k");
             Assert.True(p.WaitToSee("something went wrong trying to update your signature", 15));
-            Assert.Equal("e", Gm.torvilix.userStatus.signature);
+            Assert.Equal("e", Gm.mailman.userStatus.signature);
         }
 
         [Fact]
@@ -228,7 +228,7 @@ namespace KindWords.Tests
             Assert.True(p.WaitForMode<GameModeRoom>(5));
 
             p = Restart(game, "dan");
-            Assert.Equal("z", Gm.torvilix.userStatus.signature);
+            Assert.Equal("z", Gm.mailman.userStatus.signature);
             profile = Find("PostProcessVolume").GetComponent<PostProcessVolume>().profile;
             profile.TryGetSettings(out bloom);
             Assert.False(bloom.enabled.value);

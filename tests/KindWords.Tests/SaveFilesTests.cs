@@ -100,13 +100,13 @@ namespace KindWords.Tests
             using var game = new TestGame();
             var p = game.ToRoom("p1");
             foreach (var text in new[] { "First <b>& request", "Second request" })
-                Call(p, done => Player.Game.torvilix.CreateRequest(text, done));
+                Call(p, done => Player.Game.mailman.CreateRequest(text, done));
             p = game.ToRoom("p2");
-            var requests = Call(p, done => Player.Game.torvilix.GetPublicRequests(done)).body.requests;
+            var requests = Call(p, done => Player.Game.mailman.GetPublicRequests(done)).body.requests;
             Assert.Equal(2, requests.Count);
             foreach (var q in requests)
                 for (int i = 0; i < 11; i++)
-                    Call(p, done => Player.Game.torvilix.CreateResponse(Player.Game.saves.Get().userGUID, "Reply " + i, q.requestguid, "", done));
+                    Call(p, done => Player.Game.mailman.CreateResponse(Player.Game.saves.Get().userGUID, "Reply " + i, q.requestguid, "", done));
 
             p = game.ToTitle("p1");
             p.Do("click startButton");
@@ -131,7 +131,7 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             var p = game.ToRoom("p1");
-            Call(p, done => Player.Game.torvilix.CreateRequest("A request", done));
+            Call(p, done => Player.Game.mailman.CreateRequest("A request", done));
             Assert.True(p.WaitToSee("moreButton", 5));
             p.Do("click moreButton");
             p.Do("click exportButton");

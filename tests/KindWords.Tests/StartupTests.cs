@@ -188,7 +188,7 @@ namespace KindWords.Tests
             Assert.Equal(new[] { "Nice to meet you, Ana!", "Let me set up your mailbox. One moment...",
                 "All done! Your mailbox is ready.", "Welcome to your room. Write whenever you like." }, said);
 
-            var user = Player.Game.torvilix.userStatus;
+            var user = Player.Game.mailman.userStatus;
             Assert.True(user.isAuthenticated);
             Assert.Equal("A", user.signature);
             var save = JsonUtility.FromJson<SaveState>(File.ReadAllText(Path.Combine(DataFolder(game, "ana"), "kindwords.json")));
@@ -224,7 +224,7 @@ namespace KindWords.Tests
             p.Do("key Return");
             said = Talk(p, () => Player.Mode is GameModeRoom, 60);
             Assert.Contains("All done! Your mailbox is ready.", said);
-            Assert.True(Player.Game.torvilix.userStatus.isAuthenticated);
+            Assert.True(Player.Game.mailman.userStatus.isAuthenticated);
         }
 
         [Fact]
@@ -232,11 +232,11 @@ namespace KindWords.Tests
         {
             using var game = new TestGame();
             game.ToRoom("cy");
-            string guid = Player.Game.torvilix.userStatus.guid;
+            string guid = Player.Game.mailman.userStatus.guid;
 
             var p = game.ToTitle("cy");
-            Assert.Equal(guid, Player.Game.torvilix.userStatus.guid);
-            Assert.True(Player.Game.torvilix.userStatus.isAuthenticated);
+            Assert.Equal(guid, Player.Game.mailman.userStatus.guid);
+            Assert.True(Player.Game.mailman.userStatus.isAuthenticated);
             Assert.Equal("c", Player.Game.settings.Get<SettingsModuleSignature>().signature);
             Click(p, "startButton");
             Assert.True(p.WaitForMode<GameModeRoom>(10));
