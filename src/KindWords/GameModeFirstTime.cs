@@ -127,7 +127,6 @@ namespace KindWords{
 		}
 		
 		void Init(){
-			List<string> greeting = new List<string>();
 			deer.Say(Stringy.GetList("HelloWriteMeALetter"));
 			state = STATES.GREETING;
 		}
@@ -194,12 +193,12 @@ namespace KindWords{
 			state = newState;
 		}
 		
-		public void OnLetterEntered(string name){
-			StartCoroutine(OnLetterEnteredRoutine(name));
+		public void OnLetterEntered(string letter){
+			StartCoroutine(OnLetterEnteredRoutine(letter));
 			
 		}
 		
-		IEnumerator OnLetterEnteredRoutine(string name){
+		IEnumerator OnLetterEnteredRoutine(string letter){
 			gm.cam.SwitchCam(gm.cam.deer);
 			yield return new WaitForSeconds(1.5f);
 			deer.Say(Stringy.GetList("OnLetterWritten"));
