@@ -156,8 +156,6 @@ namespace KindWords
                 lastUserStatus = us;
             }
 
-            // A status with a different guid is ignored, so data from another user is never
-            // announced.
             if (us.guid == lastUserStatus.guid) // ignore changes to the old object
             {
                 if (us.adminMessage.Count > 0)
@@ -181,8 +179,6 @@ namespace KindWords
 
                         try
                         {
-                            // A parse failure on the first run leaves the timestamp at its
-                            // default, so any later letter counts as new.
                             lastUnopenedLetterTimestamp = DateTime.Parse(us.timestampOfMostRecentUnopenedLetter, new CultureInfo("en-US", false));
                         }
                         catch
@@ -198,8 +194,6 @@ namespace KindWords
 
                 if (!string.IsNullOrEmpty(us.timestampOfMostRecentUnopenedLetter))
                 {
-                    // Unlike the first run this parse is not guarded, so a malformed timestamp
-                    // throws here.
                     DateTime newTimestamp = DateTime.Parse(us.timestampOfMostRecentUnopenedLetter, new CultureInfo("en-US", false));
                     // Only a strictly newer unopened letter raises the notice, so the same letter
                     // is not announced again.

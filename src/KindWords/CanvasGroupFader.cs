@@ -97,8 +97,6 @@ namespace KindWords
                 cg.alpha -= Time.deltaTime * (1f / this.fadeOutTime);
                 yield return null;
             }
-            // The group is not removed from fadingOut, so it stays listed until In is next called
-            // on it.
             if (fadingOut.Contains(cg))
             {
                 cg.alpha = 0f;
