@@ -102,8 +102,7 @@ namespace KindWords
         {
             input.DoLateUpdate();
 
-            // Send is hidden while the text is empty, so an empty reply can never be submitted
-            // from here.
+            // Send is hidden while the text is empty.
             sendButton.gameObject.SetActive(input.Value().Length > 0);
 
         }

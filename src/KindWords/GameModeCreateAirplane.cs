@@ -32,8 +32,6 @@ namespace KindWords
 
 		public override void GainFocus(){
 			gm.roomDisplay.currentRoom.kid.AnimWriting();
-			// Listeners are added on every focus and removed only in DoExit, so regaining focus
-			// without exiting would add them a second time.
 			sendButton.onClick.AddListener(OnSend);
 			backButton.onClick.AddListener(OnBack);
 			input.Focus();

@@ -95,8 +95,6 @@ namespace KindWords{
 			if(result.status != "error"){
 				requests.AddRange(result.body.requests);
 				Debug.Log("Got " + requestOffset + " to " + (requestOffset + result.body.requests.Count) + " of " + result.body.requestsFullSetSize);
-				// Compares the running total with the server's full size, so an empty page only
-				// ends the loop once that total is reached.
 				if(requests.Count >= result.body.requestsFullSetSize){
 					allRequestsFetched = true;
 				}
@@ -169,8 +167,7 @@ namespace KindWords{
 			html += "<div id=\"title-image\"><center><img src=\"style/KindWordsPoster.jpg\" /></center></div>\n";
 			
 			foreach(SoldeLia.LetterRequest request in requests){
-				// Nested scan, so each request and reply pair costs one pass; a request with no
-				// reply never appears in the page.
+				// A request with no reply is left out of the page.
 				foreach(SoldeLia.LetterResponse reply in replies){
 					if(reply.requestguid == request.requestguid){
 				

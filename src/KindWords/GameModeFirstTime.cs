@@ -160,7 +160,7 @@ namespace KindWords{
 			// Moves to CREATING_USER first, a state with no case in DoUpdate, so the request is
 			// sent only once while the callback is pending.
 			state = STATES.CREATING_USER;
-			// Only the first character of the entered name is sent; an empty name throws here.
+			// Only the first character of the entered name is sent.
 			gm.mailman.CreateUser(""+nameEntered[0], OnUserCreated);
 		}
 		
