@@ -77,8 +77,6 @@ namespace KindWords
 					cards.Add(card.gameObject);
 				}
 
-				// An empty result leaves no current request, so reporting and reply loading have
-				// nothing to act on.
 				if(requests.Count() > 0){
 					currentRequest = requests[0];
 				}
@@ -118,8 +116,6 @@ namespace KindWords
 			}
 			else{
 				gm.deerTalk.Queue(Stringy.GetList("InboxFetchError"));
-				// A failed fetch swaps this screen for the deer overlay, so the report button
-				// update below is skipped.
 				gm.modes.ReplaceSelf<GameModeDeerOverlay>();
 				return;
 			}

@@ -21,10 +21,6 @@ namespace KindWords{
 		public Button thanksDismiss;
 		public TMP_InputField feedbackInput;
 		public CanvasGroup feedbackThanks;
-		/// <summary>
-		/// Adds the five panels each time focus is gained, so the list grows with duplicates on
-		/// every visit; ChangeFocus still fades each panel the right way.
-		/// </summary>
 		public override void GainFocus(){
 			
 			allCanvases.Add(resources);

@@ -189,10 +189,6 @@ namespace KindWords
             }
         }
 
-        /// <summary>
-        /// The report button is set twice: first by whether any letters exist, then hidden again
-        /// for the "default" letter.
-        /// </summary>
         protected void SwitchButtons()
         {
             reportButton.gameObject.SetActive( letters.Count > 0 );
@@ -232,8 +228,7 @@ namespace KindWords
         }
 
         /// <summary>
-        /// Invalid ids, including null from "none", send nothing. The letter is marked acknowledged
-        /// before the server replies, even if the send later fails.
+        /// Invalid ids, including null from "none", send nothing.
         /// </summary>
         public void OnStickerSelected( string stickerID )
         {
@@ -301,9 +296,6 @@ namespace KindWords
             gm.confirmModal.Show( Stringy.Get( "ConfirmDeleteRequest" ), "Delete", Delete, "Cancel", null );
         }
 
-        /// <summary>
-        /// Uses currentRequest, which DoExit nulls, so this applies only while a request is loaded.
-        /// </summary>
         public virtual void Delete()
         {
             gm.modes.Get<GameModeDeerOverlay>().SkipMode( Stringy.GetList( "DeletingRequest" ) );

@@ -107,8 +107,7 @@ namespace KindWords{
 				gm.modes.Push<GameModeLogos>();
 			}else{
 				string message = result.errorMessage;
-				// Matches exact error strings from the mailman; a change in that text falls
-				// through to the generic error.
+				// Matches exact error strings from the mailman.
 				switch(message){
 					case "Cannot resolve destination host":
 					case "Cannot connect to destination host":
