@@ -14,7 +14,6 @@ namespace KindWords
 
 			// Queue deller text
 			int lettersSent = gm.saves.Get().lettersSent;
-			int numUnlocked = gm.modules.Get<Music>().GetUnlockedTracks().Count;
 			// The first letter always announces a song; later letters do so only when locked
 			// tracks remain and a day has passed since the last unlock.
 			if(lettersSent == 1){
