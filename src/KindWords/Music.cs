@@ -58,8 +58,7 @@ namespace KindWords
 
         public override void Awake()
         {
-            TrackListings l = JsonUtility.FromJson<TrackListings>(this.trackJSON.text);
-            this.tracks = l.tracks;
+            this.tracks = JsonUtility.FromJson<TrackListings>(this.trackJSON.text).tracks;
             base.Awake();
         }
 
@@ -70,8 +69,7 @@ namespace KindWords
         {
             this.currentTrack = track;
             this.gm.saves.SetLastTrack(track.resource);
-            AudioClip clip = Resources.Load<AudioClip>(track.resource) as AudioClip;
-            this.musicAudioSource.clip = clip;
+            this.musicAudioSource.clip = Resources.Load<AudioClip>(track.resource);
             this.musicAudioSource.Play();
             this.musicAudioSource.volume = this.gm.settings.audio.musicMute ? 0f : this.gm.settings.audio.musicVolume;
         }
@@ -168,13 +166,13 @@ namespace KindWords
         Track GetNextTrack(Track startTrack)
         {
             Track nextTrack = this.tracks[0];
-            bool isStartingTrack = startTrack == null;
+            bool passedStartTrack = startTrack == null;
             bool foundATrack = false;
             for (int n = 0; n < 2; n++) // we need to search in the 2nd loop for a track before the startTrack.
             {
                 foreach (Track t in this.tracks)
                 {
-                    if (isStartingTrack && !t.locked && !t.skip)
+                    if (passedStartTrack && !t.locked && !t.skip)
                     {
                         nextTrack = t;
                         foundATrack = true;
@@ -182,7 +180,7 @@ namespace KindWords
                     }
                     else if (startTrack == t)
                     {
-                        isStartingTrack = true;
+                        passedStartTrack = true;
                     }
                 }
                 if (foundATrack)
@@ -213,32 +211,29 @@ namespace KindWords
         /// </summary>
         public Track GetNextLockedTrack()
         {
-            Track t0 = this.tracks[0];
+            Track nextLocked = this.tracks[0];
             foreach (Track t in this.tracks)
             {
                 if (t.locked)
                 {
-                    t0 = t;
+                    nextLocked = t;
                     break;
                 }
             }
-            return t0;
+            return nextLocked;
         }
 
-        /// <summary>
-        /// The list is named locked but holds the unlocked tracks.
-        /// </summary>
         public List<Track> GetUnlockedTracks()
         {
-            List<Track> locked = new List<Track>();
+            List<Track> unlocked = new List<Track>();
             foreach (Track t in this.tracks)
             {
                 if (!t.locked)
                 {
-                    locked.Add(t);
+                    unlocked.Add(t);
                 }
             }
-            return locked;
+            return unlocked;
         }
 
         public void SetVolume(float newVolume)
