@@ -83,10 +83,10 @@ namespace KindWords
             // existing alternates are never replaced.
             if (this.loadStatus == LOAD_STATUSES.NOTHING_TO_LOAD)
             {
-                string j = JsonUtility.ToJson(this.state);
+                string json = JsonUtility.ToJson(this.state);
                 try
                 {
-                    File.WriteAllText(this.FullPathAndFileName(), j);
+                    File.WriteAllText(this.FullPathAndFileName(), json);
                     Debug.Log("Wrote new save file: " + this.FullPathAndFileName());
                     this.loadStatus = LOAD_STATUSES.GOOD;
                 }
@@ -151,8 +151,7 @@ namespace KindWords
                         meta.readStatus = SaveStateMeta.READ_STATUSES.UNKNOWN;
                         try
                         {
-                            SaveState state = JsonUtility.FromJson<SaveState>(File.ReadAllText(f));
-                            meta.saveState = state;
+                            meta.saveState = JsonUtility.FromJson<SaveState>(File.ReadAllText(f));
                             meta.readStatus = SaveStateMeta.READ_STATUSES.GOOD;
                         }
                         catch
@@ -202,8 +201,7 @@ namespace KindWords
 
         private bool IsOverridePresentIfUsed()
         {
-            bool overridePresent = !PlayerPrefs.HasKey("SaveFilePathOverride") || File.Exists(PlayerPrefs.GetString("SaveFilePathOverride"));
-            return overridePresent;
+            return !PlayerPrefs.HasKey("SaveFilePathOverride") || File.Exists(PlayerPrefs.GetString("SaveFilePathOverride"));
         }
 
         /// <summary>
@@ -428,9 +426,9 @@ namespace KindWords
             this.WriteToDisk();
         }
 
-        public void SetSecret(string guid)
+        public void SetSecret(string secret)
         {
-            this.state.secret = guid;
+            this.state.secret = secret;
             this.WriteToDisk();
         }
 
