@@ -66,7 +66,6 @@ namespace KindWords
             backButton.onClick.AddListener(delegate
             {
                 gm.modes.Pop();
-                return;
             });
 
             reportButton.onClick.AddListener(OnReport);
@@ -260,7 +259,7 @@ namespace KindWords
             get
             {
                 // True only when the pointer lies inside the screen, edges included.
-                return !(0f > Input.mousePosition.x) && !(0f > Input.mousePosition.y) && !(Screen.width < Input.mousePosition.x) && !(Screen.height < Input.mousePosition.y);
+                return Input.mousePosition.x >= 0f && Input.mousePosition.y >= 0f && Input.mousePosition.x <= Screen.width && Input.mousePosition.y <= Screen.height;
             }
         }
 
