@@ -32,7 +32,7 @@ namespace KindWords
                 () => { gm.modes.Pop(); }
             );
 
-            List<GameObject> stickerSheetPrefabs = new List<GameObject>();
+            List<GameObject> sheets = new List<GameObject>();
             int indexOfCurrentlySelected = 0;
 
             foreach ( StickerSheet unlockedPrefab in gm.stickerSheets.GetUnlockedPrefabs() )
@@ -44,19 +44,19 @@ namespace KindWords
 
                 gm.canvasGroupFader.In( newSheet.GetComponent<CanvasGroup>(), 0f );
 
-                stickerSheetPrefabs.Add( newSheet.gameObject );
+                sheets.Add( newSheet.gameObject );
 
                 if ( gm.roomDisplay.currentRoom.stickerSheet == unlockedPrefab )
                 {
-                    indexOfCurrentlySelected = stickerSheetPrefabs.Count - 1;
+                    indexOfCurrentlySelected = sheets.Count - 1;
                 }
             }
 
-            pile.Populate( stickerSheetPrefabs );
+            pile.Populate( sheets );
             pile.SetIndex(indexOfCurrentlySelected);
         
-            next.gameObject.SetActive( stickerSheetPrefabs.Count > 1 );
-            previous.gameObject.SetActive( stickerSheetPrefabs.Count > 1 );
+            next.gameObject.SetActive( sheets.Count > 1 );
+            previous.gameObject.SetActive( sheets.Count > 1 );
 
             base.GainFocus();
         }

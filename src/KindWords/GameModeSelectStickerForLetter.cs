@@ -28,7 +28,7 @@ namespace KindWords
             GameManager.instance.canvasGroupFader.In( background );
             selectedStickerID = "";
 
-            List<GameObject> stickerSheetPrefabs = new List<GameObject>();
+            List<GameObject> sheets = new List<GameObject>();
 
             foreach ( StickerSheet unlockedPrefab in gm.stickerSheets.GetUnlockedPrefabs() )
             {
@@ -39,13 +39,13 @@ namespace KindWords
 
                 gm.canvasGroupFader.In( newSheet.GetComponent<CanvasGroup>(), 0f );
 
-                stickerSheetPrefabs.Add( newSheet.gameObject );
+                sheets.Add( newSheet.gameObject );
             }
 
-            pile.Populate( stickerSheetPrefabs );
+            pile.Populate( sheets );
 
-            nextSheetButton.gameObject.SetActive( stickerSheetPrefabs.Count > 1 );
-            previousSheetButton.gameObject.SetActive( stickerSheetPrefabs.Count > 1 );
+            nextSheetButton.gameObject.SetActive( sheets.Count > 1 );
+            previousSheetButton.gameObject.SetActive( sheets.Count > 1 );
         }
 
         public override void DoUpdate()
