@@ -25,15 +25,15 @@ namespace KindWords
         public override void Awake()
         {
             Room[] rooms = Resources.LoadAll<Room>("Rooms");
-            foreach (Room r in rooms)
+            foreach (Room room in rooms)
             {
-                RoomMeta m = new RoomMeta();
-                m.id = r.id;
-                m.prefab = r;
-                m.roomObjectPrefabs = r.GetComponentsInChildren<RoomObject>();
+                RoomMeta meta = new RoomMeta();
+                meta.id = room.id;
+                meta.prefab = room;
+                meta.roomObjectPrefabs = room.GetComponentsInChildren<RoomObject>();
                 // Dictionary.Add throws on a duplicate id, so two room prefabs with the same id
                 // stop Awake.
-                this.roomMetas.Add(m.id, m);
+                this.roomMetas.Add(meta.id, meta);
             }
             base.Awake();
         }

@@ -49,12 +49,12 @@ namespace KindWords
         {
             string txt = Resources.Load<TextAsset>("Stickers/stickers").text;
             stickers = JsonUtility.FromJson<Stickers>(txt);
-            foreach (StickerMeta r in this.stickers.stickers)
+            foreach (StickerMeta sticker in this.stickers.stickers)
             {
-                r.sprite = this.GetSpriteFromSheet(r.spriteName, r.spriteSheet);
+                sticker.sprite = this.GetSpriteFromSheet(sticker.spriteName, sticker.spriteSheet);
                 // A duplicate sticker id throws here. A sticker whose sprite fails to resolve is
                 // still indexed, with a null sprite.
-                this.all.Add(r.id, r);
+                this.all.Add(sticker.id, sticker);
             }
             base.Awake();
         }
@@ -94,10 +94,10 @@ namespace KindWords
         {
             if (!this.sheetCache.ContainsKey(sheetName))
             {
-                Sprite[] s = Resources.LoadAll<Sprite>(sheetName);
-                if (s != null && s.Length > 0)
+                Sprite[] sheetSprites = Resources.LoadAll<Sprite>(sheetName);
+                if (sheetSprites != null && sheetSprites.Length > 0)
                 {
-                    this.sheetCache.Add(sheetName, s);
+                    this.sheetCache.Add(sheetName, sheetSprites);
                 }
                 else
                 {
