@@ -75,12 +75,12 @@ namespace KindWords
 		}
 
 		// Just forwarding these so the UI object stuff works
-		public void SetMusicVolume(float what){
+		public void SetMusicVolume(float volume){
 			// Reads the slider itself and ignores the passed value.
 			gm.music.SetVolume(musicVolumeSlider.value);
 		}
-		public void SetSFXVolume(float what){
-			gm.settings.audio.sfxVolume = what;
+		public void SetSFXVolume(float volume){
+			gm.settings.audio.sfxVolume = volume;
 		}
 		public void ToggleMute(bool muted){
 			muteButton.gameObject.SetActive(!muted);
