@@ -141,8 +141,8 @@ namespace KindWords
             letterRequestCardPrefab.gameObject.SetActive(false);
 
             pile.Populate(pileStuff);
-            // lastIndexUsed may exceed the new list length if fewer requests come back; the pile
-            // gets it unchanged.
+            // When fewer requests come back, an index past the end is refused by the pile, which
+            // stays on its first card.
             pile.SetIndex(lastIndexUsed);
 
             gm.roomDisplay.currentRoom.kid.AnimReading();

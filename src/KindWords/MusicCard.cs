@@ -19,8 +19,7 @@ namespace KindWords
         public Toggle includeInPlaylistToggle;
 
         /// <summary>
-        /// Listeners are added each call with no removal here, so calling Set again on the same
-        /// card adds another handler per click.
+        /// Meant to be called once per card: it adds the button listeners without removing any.
         /// </summary>
         public void Set( Music.Track track )
         {
