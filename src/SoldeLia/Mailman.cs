@@ -499,7 +499,7 @@ namespace SoldeLia
 			string[] defaultInitialServerListURLs = JsonUtility.FromJson<ServerList>
 				(Resources.Load<TextAsset>("serverlist").text).urls;
 			
-			string[] urlList = JsonUtility.FromJson<ServerList>
+			string[] devInitialServerListURLs = JsonUtility.FromJson<ServerList>
 				(Resources.Load<TextAsset>("serverlist-dev").text).urls;
 
 			this.isDevelopment = isDevelopment;
@@ -511,7 +511,7 @@ namespace SoldeLia
 				// Development mode replaces the download URLs for the rest of this Mailman's
 				// lifetime.
 				serverListURLs = serverListURLsDev;
-				serverURLs = urlList;
+				serverURLs = devInitialServerListURLs;
 			}
 
 
