@@ -109,8 +109,8 @@ namespace SoldeLia
 		}
 
 		/// <summary>
-		/// Form.AddField ignores repeated names, so a caller's own apiVersion, userguid or secret
-		/// field would win over these.
+		/// Form.AddField ignores repeated names, so a caller's own userguid or secret field would
+		/// win over these.
 		/// </summary>
 		private void MakeRequest(Form form, RequestCompleteCallback onComplete)
 		{
