@@ -1,7 +1,7 @@
 namespace SoldeLia
 {
     /// <summary>
-    /// API_MISMATCH is listed apart from ERROR.
+    /// State of one server, as found by the version check.
     /// </summary>
     public enum ServerStates
     {
