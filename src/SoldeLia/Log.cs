@@ -8,7 +8,7 @@ namespace SoldeLia
 	{
 		
 		/// <summary>
-		/// Duration is only reported after StopTimer; it is start subtracted from stop, in seconds.
+		/// Duration, in seconds, is only reported after StopTimer.
 		/// </summary>
 		public class Entry
 		{
